@@ -1,0 +1,483 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+namespace Weldator.Core {
+    /// <summary>
+    /// Queues XML log records and writes them on one background thread to numbered files of the
+    /// form LOG---name---timestamp---N.xml, starting a new file once the current one reaches
+    /// MaxLengthFile bytes.
+    /// </summary>
+    public class Logger : IDisposable {
+        private int m_MaxLengthFile = 1024 * 1024;
+        private bool m_IsEnable = true;
+        private bool m_IsInformation = false;
+        private bool m_IsDetail = false;
+        private bool m_IsError = true;
+        private string m_Directory = AppDomain.CurrentDomain.BaseDirectory;
+        private string m_FileName = null;
+        private string m_FullFileName;
+        private int m_IndexFile = 1;
+        private int m_MaxFile = 100;
+        private int m_CountFile = 1;
+        private Thread m_ThreadWriteFile;
+        private ConcurrentQueue<string> m_Queue;
+        private bool m_IsContinueThread;
+        private Prefix m_Prefix;
+        private ConcurrentDictionary<string, Prefix> m_Prefixes;
+        /// <summary>
+        /// Matches only file names with the LOG--- prefix, a name that neither starts nor ends with
+        /// a dot, a six-part underscore timestamp and an optional ---N index before .xml.
+        /// </summary>
+        private Regex m_FilePattern = new Regex(@"^LOG\-\-\-[^\x00-\x19\<\>\:\""\/\\\|\?\*\x20\.][^\x00-\x19\<\>\:\""\/\\\|\?\*]*[^\x00-\x19\<\>\:\""\/\\\|\?\*\.]\-\-\-\d{4}(_\d{2}){5}(\-\-\-(?<Index>\d+))?\.xml$");
+        /// <summary>
+        /// Shared setup for both public constructors; the writer thread is created here but started
+        /// only after InitFile has chosen m_FullFileName.
+        /// </summary>
+        private Logger(string FileName) {
+            m_FileName = FileName;
+            m_IndexFile = 1;
+            m_MaxFile = 100;
+            m_CountFile = 1;
+
+            m_Queue = new ConcurrentQueue<string>();
+
+            m_ThreadWriteFile = new Thread(ThreadFunctionWriteToFileFromQueue);
+            m_ThreadWriteFile.IsBackground = true;
+            m_IsContinueThread = true;
+
+            m_Prefix = new Prefix(null, this);
+        }
+        private void InitFile() {
+            // The search pattern is wider than m_FilePattern, so entries are filtered again by the
+            // regex below; only the part after the last backslash is kept.
+            var fls = System.IO.Directory.GetFiles(m_Directory, "LOG---" + m_FileName + "*.xml").Select(n => n.Substring(n.LastIndexOf('\\') + 1)).ToList();
+            if (fls.Count > 0) {
+                // Int32.Parse throws on a matching name with no ---N index, because the optional
+                // Index group is then empty.
+                var lstFile = fls.Select(n => m_FilePattern.Match(n)).Where(n => n.Success).Select(n => new { Value = n.Value, index = Int32.Parse(n.Groups["Index"].Value) });
+                m_CountFile = lstFile.Count();
+                if (m_CountFile > 0) {
+                    // Appends to the highest-numbered existing file rather than starting a new
+                    // one, so a restart continues the same file.
+                    m_IndexFile = lstFile.Max(n => n.index);
+                    var lastFileName = lstFile.First(n => n.index == m_IndexFile).Value;
+
+                    // Any folder part of m_FileName up to its last backslash is put back in front
+                    // of the bare matched name.
+                    m_FullFileName = m_Directory + m_FileName.Substring(0, m_FileName.LastIndexOf('\\') + 1) + lastFileName;
+                }
+                else {
+                    m_CountFile = 1;
+                    // The hh format is a 12-hour clock, so names made twelve hours apart can share
+                    // a timestamp; the ---N index keeps them apart.
+                    m_FullFileName = $"{m_Directory}LOG---{m_FileName}---{DateTime.Now:yyyy_MM_dd_hh_mm_ss}---1.xml";
+                }
+            }
+            else {
+                m_FullFileName = $"{m_Directory}LOG---{m_FileName}---{DateTime.Now:yyyy_MM_dd_hh_mm_ss}---1.xml";
+            }
+        }
+        public IPrefixInformation Info { get => m_Prefix; }
+        public IPrefixError Error { get => m_Prefix; }
+        #region Properties
+        /// <summary>
+        /// Gets or sets a value indicating whether log allows saving information.
+        /// </summary>
+        /// <value>
+        /// true if it allows information messages; otherwise, false
+        /// </value>
+        public Boolean IsInformation {
+            get { return m_IsInformation && m_IsEnable; }
+            set { m_IsInformation = value; }
+        }
+        public Boolean IsDetail {
+            get { return m_IsDetail && m_IsEnable; }
+            set { m_IsDetail = value; }
+        }
+        public Boolean IsError {
+            get { return m_IsError && m_IsEnable; }
+            set { m_IsError = value; }
+        }
+        /// <summary>
+        /// Gets or sets a value indicating whether logs can be recorded.
+        /// </summary>
+        /// <value>
+        /// true if it allows information and error messages; otherwise, false
+        /// </value>
+        public Boolean IsEnable {
+            get { return m_IsEnable; }
+            set { m_IsEnable = value; }
+        }
+        /// <summary>
+        /// Определяет максимальное количество файлов
+        /// </summary>
+        public Int32 MaxFile {
+            get { return m_MaxFile; }
+            set { m_MaxFile = value; }
+        }
+        /// <summary>
+        /// Determines the maximum size of a file in bytes
+        /// </summary>
+        public Int32 MaxLengthFile {
+            get { return m_MaxLengthFile; }
+            set { m_MaxLengthFile = value; }
+        }
+        /// <summary>
+        /// Путь к директории размещения Log-файла.
+        /// </summary>
+        public String Directory { get => m_Directory; }
+        /// <summary>
+        /// Nаименовать файла.
+        /// </summary>
+        public String FileName { get => m_FileName; }
+        /// <summary>
+        /// Returns one Prefix per name, creating it the first time it is asked for; Prefix objects
+        /// hold no other state, so a lost race between lookup and TryAdd returns an equal object.
+        /// </summary>
+        public IPrefix this[String prefix] {
+            get {
+                if (m_Prefixes == null) {
+                    m_Prefixes = new ConcurrentDictionary<string, Prefix>();
+                }
+                if (m_Prefixes.ContainsKey(prefix)) {
+                    return m_Prefixes[prefix];
+                }
+                else {
+                    Prefix _Prefix = new Prefix(prefix, this);
+                    m_Prefixes.TryAdd(prefix, _Prefix);
+                    return _Prefix;
+                }
+            }
+        }
+        #endregion
+        #region Constructor
+        /// <summary>
+        /// Initializes a new instance of the <see cref="Logger"/> class.
+        /// </summary>
+        public Logger() : this("LOG") {
+            InitFile();
+
+            m_ThreadWriteFile.Start();
+        }
+        /// <summary>
+        /// Initializes a new instance of the <see cref="Logger"/> class.
+        /// </summary>
+        /// <param name="fileName">Имя файла лога</param>
+        /// <param name="directoryPath">Путь к директории файла лога</param>
+        /// <param name="maxLengthFile">Максимальный размер файла лога, элемент конфигурации</param>
+        /// <param name="maxFile">максимальное количество файлов лога, элемент конфигурации</param>
+        /// <param name="enable">Пишется ли лог, элемент конфигурации</param>
+        /// <param name="error">Пишутся ли ошибки, элемент конфигурации</param>
+        /// <param name="information">Пишется ли информация, элемент конфигурации</param>
+        public Logger(String fileName, String directoryPath = default, Int32? maxLengthFile = default, Int32? maxFile = default, Boolean? enable = default, Boolean? error = default, Boolean? information = default, Boolean? detail = default) : this(fileName) {
+            if (!String.IsNullOrEmpty(directoryPath)) {
+                // Makes sure the path ends with a separator, because file names are built by plain
+                // concatenation with m_Directory.
+                if (directoryPath.Trim().Last() != '/' && directoryPath.Trim().Last() != '\\') {
+                    directoryPath = directoryPath.Trim() + "/";
+                }
+                // A leading separator is removed so that a relative path can be appended to the
+                // base directory.
+                if (directoryPath.Trim().First() == '/' || directoryPath.Trim().First() == '\\') {
+                    directoryPath = directoryPath.Trim().Remove(0, 1);
+                }
+
+                // A colon is taken to mark an absolute path with a drive letter; anything else is
+                // resolved against the application base directory.
+                if (!(directoryPath.IndexOf(':') < 0)) {
+                    m_Directory = directoryPath;
+                }
+                else {
+                    m_Directory = AppDomain.CurrentDomain.BaseDirectory + directoryPath;
+                }
+            }
+            if (maxLengthFile.HasValue) {
+                m_MaxLengthFile = maxLengthFile.Value;
+            }
+            if (maxFile.HasValue) {
+                m_MaxFile = maxFile.Value;
+            }
+            if (enable.HasValue) {
+                m_IsEnable = enable.Value;
+            }
+            if (error.HasValue) {
+                m_IsError = error.Value;
+            }
+            if (information.HasValue) {
+                m_IsInformation = information.Value;
+            }
+            if (detail.HasValue) {
+                m_IsDetail = detail.Value;
+            }
+
+            // Must run after m_Directory has been set, otherwise existing files would be looked
+            // for in the base directory.
+            InitFile();
+
+            m_ThreadWriteFile.Start();
+        }
+        #endregion
+
+        /// <summary>
+        /// Each pass opens the current file, drains the queue into it, and closes it again; the
+        /// size check then decides whether a new index is used.
+        /// </summary>
+        private void ThreadFunctionWriteToFileFromQueue() {
+            String strLog;
+            StreamWriter streamWirter = default;
+            SpinWait wait = default;
+            Boolean e = false;
+            do {
+                if (streamWirter == default(StreamWriter)) {
+                    // i is reset on every pass, so the retry count never reaches zero and an
+                    // IOException alone never disables logging.
+                    Int32 i = 3;
+                    try {
+                        streamWirter = new StreamWriter(m_FullFileName, true, System.Text.Encoding.UTF8);
+                    }
+                    catch (IOException) { if (i-- == 0) { e = true; m_IsEnable = false; } }
+                    catch (Exception) { e = true; m_IsEnable = false; }
+                }
+                else {
+
+                    while (m_Queue.TryDequeue(out strLog)) {
+                        e = false;
+                        try {
+                            streamWirter.Write(strLog);
+                        }
+                        catch (Exception) {
+                            m_IsEnable = false;
+                            e = true;
+                            break;
+                        }
+                    }
+
+                    // The writer is closed after every drain, so other processes can read the file
+                    // between writes.
+                    streamWirter.Flush();
+                    streamWirter.Close();
+                    streamWirter = default;
+                }
+                // A rollover only happens while the writer is still open, which in this loop is
+                // after the pass that opened the file.
+                if (streamWirter?.BaseStream.Length >= m_MaxLengthFile) {
+                    streamWirter.Flush();
+                    streamWirter.Close();
+
+                    ++m_IndexFile;
+                    ++m_CountFile;
+                    m_FullFileName = $"{m_Directory}LOG---{m_FileName}---{DateTime.Now:yyyy_MM_dd_hh_mm_ss}---{m_IndexFile}.xml";
+                    // When the file count reaches MaxFile, the files are counted again from disk
+                    // and the lowest indexes are deleted until the count is below MaxFile. For
+                    // example, with MaxFile 100 and 100 files present, one file, the oldest, is
+                    // removed.
+                    if (m_CountFile >= m_MaxFile) {
+                        var fls = System.IO.Directory.GetFiles(m_Directory, "LOG---" + m_FileName + "*.xml").Select(n => n.Substring(n.LastIndexOf('\\') + 1)).ToList();
+                        if (fls.Count > 0) {
+                            var lstFile = fls.Select(n => m_FilePattern.Match(n)).Where(n => n.Success).Select(n => new { Value = n.Value, index = Int32.Parse(n.Groups["Index"].Value) }).ToList();
+                            m_CountFile = (lstFile.Count());
+                            if (m_CountFile > 0) {
+                                do {
+                                    var INDEX = lstFile.Min(n => n.index);
+                                    var FileName = lstFile.First(n => n.index == INDEX);
+                                    // Only m_Directory is put in front of the name here, while
+                                    // InitFile also adds the folder part of m_FileName.
+                                    File.Delete(m_Directory + FileName.Value);
+                                    lstFile.Remove(FileName);
+                                    --m_CountFile;
+                                } while (m_CountFile >= m_MaxFile);
+                            }
+                        }
+                    }
+
+                    streamWirter = default;
+                }
+
+                if (e) {
+                    Thread.Sleep(5000);
+                }
+                // Busy-waits with SpinWait until entries arrive or Dispose clears the flag.
+                while (m_Queue.IsEmpty && m_IsContinueThread) {
+                    wait.SpinOnce();
+                }
+
+            } while (m_IsContinueThread);
+        }
+        
+        /// <summary>
+        /// Only signals the writer thread to stop. It does not wait for the thread, so entries
+        /// still in the queue can be left unwritten.
+        /// </summary>
+        public void Dispose() {
+            m_IsContinueThread = false;
+            System.Threading.Thread.MemoryBarrier();
+        }
+
+        /// <summary>
+        /// Stores one prefix name and gives access to the information and error entry points that
+        /// queue records for its logger.
+        /// </summary>
+        private class Prefix : IPrefix, IPrefixError, IError, IPrefixInformation, IInformation {
+            private String m_Prefix;
+            private Logger m_Logger;
+
+            public Prefix(String prefix, Logger logger) {
+                m_Prefix = prefix;
+                m_Logger = logger;
+            }
+
+            public IInformation Info { get => this; }
+            public IError Error { get => this; }
+
+
+            /// <summary>
+            /// Builds one &lt;LOG&gt; record as a single string. A prefix set on this object takes
+            /// priority over the prefix argument, and text is appended without XML escaping.
+            /// </summary>
+            public void AddLog(String prefix, String value, Exception exception, Object Detail) {
+                // Checks IsError even when called from the information overloads, so information
+                // is dropped while error logging is off.
+                if ((m_Logger?.m_IsEnable ?? false) && (m_Logger?.m_IsError ?? false)) {
+                    var builder = new StringBuilder();
+                    var pref = prefix;
+                    if (!String.IsNullOrEmpty(m_Prefix)) {
+                        pref = m_Prefix;
+                    }
+                    builder.Append("<LOG>");
+                    if (!String.IsNullOrEmpty(pref)) {
+                        builder.Append("<PERFIX>");
+                        builder.Append(pref);
+                        builder.Append("</PERFIX>");
+                    }
+                    builder.Append("<DATETIME>");
+                    builder.Append(DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"));
+                    builder.Append("</DATETIME>");
+                    builder.Append("<MESSAGE>");
+                    builder.Append(value);
+                    builder.Append("</MESSAGE>");
+                    if (exception != null) {
+                        builder.Append("<EXCEPTION>");
+                        builder.Append("<TYPE>");
+                        builder.Append(exception.GetType().FullName);
+                        builder.Append("</TYPE>");
+                        builder.Append("<MESSAGE>");
+                        builder.Append(exception.Message);
+                        builder.Append("</MESSAGE>");
+                        builder.Append("<STACKTRACE>");
+                        builder.Append(exception.StackTrace);
+                        builder.Append("</STACKTRACE>");
+                        var item = exception.InnerException;
+                        Int32 i = 0;
+                        // Only inner exceptions that have their own inner exception are written,
+                        // and each is nested inside the one before it. The innermost exception is
+                        // skipped.
+                        while (item != null) {
+                            if (item.InnerException != null) {
+                                builder.Append("<INNEREXCEPTION>");
+                                builder.Append("<TYPE>");
+                                builder.Append(item.GetType().FullName);
+                                builder.Append("</TYPE>");
+                                builder.Append("<MESSAGE>");
+                                builder.Append(item.Message);
+                                builder.Append("</MESSAGE>");
+                                ++i;
+                            }
+                            item = item.InnerException;
+                        }
+                        while (i > 0) {
+                            builder.Append("</INNEREXCEPTION>");
+                            --i;
+                        }
+                        builder.Append("</EXCEPTION>");
+                    }
+
+                    // Detail is written only while IsDetail is on; simple values are written with
+                    // ToString and objects are written by reflection.
+                    if ((m_Logger?.m_IsDetail ?? false) && !(Detail == null)) {
+                        builder.Append("<DETAIL>");
+                        Type t = Detail.GetType();
+                        if (t.IsValueType || t == typeof(String) || t.IsEnum) {
+                            builder.Append(Detail);
+                        }
+                        else {
+                            this.WriteDetail(builder, t, Detail);
+                        }
+                        builder.Append("</DETAIL>");
+                    }
+
+                    builder.Append("</LOG>");
+
+                    m_Logger?.m_Queue.Enqueue(builder.ToString());
+                }
+            }
+            /// <summary>
+            /// Writes enumerables as &lt;ARRAY&gt;/&lt;ITEM&gt; and classes as one element per
+            /// public instance property, calling itself for nested values; a null value writes
+            /// nothing.
+            /// </summary>
+            private void WriteDetail(StringBuilder builder, Type dt, Object value) {
+                if (value == null) return;
+                // A string is never passed in here because callers write strings directly, so this
+                // branch only sees real collections.
+                if (dt.GetInterface("IEnumerable") != null) {
+                    IEnumerable obj2 = value as IEnumerable;
+                    builder.Append("<ARRAY>");
+                    foreach (Object item in obj2) {
+                        builder.Append("<ITEM>");
+                        // A null element in a collection causes a NullReferenceException at this
+                        // GetType call.
+                        Type t = item.GetType();
+                        if (t.IsValueType || t == typeof(String) || t.IsEnum) {
+                            builder.Append(item);
+                        }
+                        else {
+                            this.WriteDetail(builder, t, item);
+                        }
+                        builder.Append("</ITEM>");
+                    }
+                    builder.Append("</ARRAY>");
+                }
+                else if (dt.IsClass) {
+                    builder.Append($"<{dt.Name}>");
+                    var propertys = dt.GetProperties(BindingFlags.Public | BindingFlags.Instance);
+                    foreach (var item in propertys) {
+                        builder.Append($"<{item.Name}>");
+                        if (item.PropertyType.IsValueType || item.PropertyType == typeof(String) || item.PropertyType.IsEnum) {
+                            builder.Append(item.GetValue(value));
+                        }
+                        else {
+                            // The declared property type is passed down rather than the runtime
+                            // type, so only properties declared on that type are written.
+                            this.WriteDetail(builder, item.PropertyType, item.GetValue(value));
+                        }
+                        builder.Append($"</{item.Name}>");
+                    }
+                    builder.Append($"</{dt.Name}>");
+                }
+            }
+
+            public void AddLog(String value, Exception exception) {
+                if ((m_Logger?.m_IsEnable ?? false) && (m_Logger?.m_IsError ?? false)) this.AddLog(null, value, exception, null);
+            }
+            public void AddLog(String value, Exception exception, Object Detail) {
+                if ((m_Logger?.m_IsEnable ?? false) && (m_Logger?.m_IsError ?? false)) this.AddLog(null, value, exception, Detail);
+            }
+            public void AddLog(String Prefix, String value, Object Detail) {
+                if ((m_Logger?.m_IsEnable ?? false) && (m_Logger?.m_IsInformation ?? false)) this.AddLog(Prefix, value, null, Detail);
+            }
+            public void AddLog(String value) {
+                if ((m_Logger?.m_IsEnable ?? false) && (m_Logger?.m_IsInformation ?? false)) this.AddLog(null, value, null, null);
+            }
+            public void AddLog(String value, Object Detail) {
+                if ((m_Logger?.m_IsEnable ?? false) && (m_Logger?.m_IsInformation ?? false)) this.AddLog(null, value, null, Detail);
+            }
+        }
+    }
+}

@@ -1,0 +1,5 @@
+namespace Minolin.Core.SDK.Welnebex
+{
+    public delegate void DisconnectedDevice(IDevice device);
+
+}

@@ -1,0 +1,4 @@
+namespace Minolin.Core.SDK.Welnebex
+{
+    public delegate void NewUserDevice(IDevice device, User user);
+}

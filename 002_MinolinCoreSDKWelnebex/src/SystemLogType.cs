@@ -1,0 +1,9 @@
+namespace Minolin.Core.SDK.Welnebex
+{
+    public enum SystemLogType
+    {
+        Error,
+        Info
+    }
+
+}

@@ -1,0 +1,9 @@
+namespace Minolin.Core.SDK.Welnebex.WebSocket
+{
+    internal enum WebSocketState
+    {
+        None,
+        Open,
+        Close
+    }
+}
