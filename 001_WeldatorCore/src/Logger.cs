@@ -56,8 +56,8 @@ namespace Weldator.Core {
         }
         private void InitFile() {
             // The search pattern is wider than m_FilePattern, so entries are filtered again by the
-            // regex below; only the part after the last backslash is kept.
-            var fls = System.IO.Directory.GetFiles(m_Directory, "LOG---" + m_FileName + "*.xml").Select(n => n.Substring(n.LastIndexOf('\\') + 1)).ToList();
+            // regex below; only the part after the last separator is kept.
+            var fls = System.IO.Directory.GetFiles(m_Directory, "LOG---" + m_FileName + "*.xml").Select(n => n.Substring(n.LastIndexOf(Path.DirectorySeparatorChar) + 1)).ToList();
             if (fls.Count > 0) {
                 // Int32.Parse throws on a matching name with no ---N index, because the optional
                 // Index group is then empty.
@@ -69,9 +69,9 @@ namespace Weldator.Core {
                     m_IndexFile = lstFile.Max(n => n.index);
                     var lastFileName = lstFile.First(n => n.index == m_IndexFile).Value;
 
-                    // Any folder part of m_FileName up to its last backslash is put back in front
+                    // Any folder part of m_FileName up to its last separator is put back in front
                     // of the bare matched name.
-                    m_FullFileName = m_Directory + m_FileName.Substring(0, m_FileName.LastIndexOf('\\') + 1) + lastFileName;
+                    m_FullFileName = m_Directory + m_FileName.Substring(0, m_FileName.LastIndexOf(Path.DirectorySeparatorChar) + 1) + lastFileName;
                 }
                 else {
                     m_CountFile = 1;
@@ -279,7 +279,7 @@ namespace Weldator.Core {
                     // example, with MaxFile 100 and 100 files present, one file, the oldest, is
                     // removed.
                     if (m_CountFile >= m_MaxFile) {
-                        var fls = System.IO.Directory.GetFiles(m_Directory, "LOG---" + m_FileName + "*.xml").Select(n => n.Substring(n.LastIndexOf('\\') + 1)).ToList();
+                        var fls = System.IO.Directory.GetFiles(m_Directory, "LOG---" + m_FileName + "*.xml").Select(n => n.Substring(n.LastIndexOf(Path.DirectorySeparatorChar) + 1)).ToList();
                         if (fls.Count > 0) {
                             var lstFile = fls.Select(n => m_FilePattern.Match(n)).Where(n => n.Success).Select(n => new { Value = n.Value, index = Int32.Parse(n.Groups["Index"].Value) }).ToList();
                             m_CountFile = (lstFile.Count());
@@ -303,21 +303,23 @@ namespace Weldator.Core {
                 if (e) {
                     Thread.Sleep(5000);
                 }
-                // Busy-waits with SpinWait until entries arrive or Dispose clears the flag.
+                // Busy-waits with SpinWait until entries arrive or Dispose clears the flag; after
+                // Dispose the loop goes on until the queue is written.
                 while (m_Queue.IsEmpty && m_IsContinueThread) {
                     wait.SpinOnce();
                 }
 
-            } while (m_IsContinueThread);
+            } while (m_IsContinueThread || (!e && !m_Queue.IsEmpty));
+            streamWirter?.Close();
         }
         
         /// <summary>
-        /// Only signals the writer thread to stop. It does not wait for the thread, so entries
-        /// still in the queue can be left unwritten.
+        /// Signals the writer thread to stop and waits while it writes the entries still queued.
         /// </summary>
         public void Dispose() {
             m_IsContinueThread = false;
             System.Threading.Thread.MemoryBarrier();
+            m_ThreadWriteFile.Join();
         }
 
         /// <summary>

@@ -35,10 +35,10 @@ namespace Weldator.Core
         public LoggerReader()
             : this("LOG")
         {
-            // Only file names are kept. The path is cut at the last backslash and rebuilt from
+            // Only file names are kept. The path is cut at the last separator and rebuilt from
             // m_Directory when each file is opened.
             m_Files = Directory.GetFiles(m_Directory, "LOG---" + m_FileName + "*.xml")
-                .Select(n => n.Substring(n.LastIndexOf('\\') + 1)).ToList();
+                .Select(n => n.Substring(n.LastIndexOf(Path.DirectorySeparatorChar) + 1)).ToList();
         }
 
         public LoggerReader(string fileName, string directory)
@@ -72,7 +72,7 @@ namespace Weldator.Core
 
             // The file list is taken once here. Files created after construction are not searched.
             m_Files = Directory.GetFiles(m_Directory, "LOG---" + m_FileName + "*.xml")
-                .Select(n => n.Substring(n.LastIndexOf('\\') + 1)).ToList();
+                .Select(n => n.Substring(n.LastIndexOf(Path.DirectorySeparatorChar) + 1)).ToList();
         }
 
         /// <summary>
@@ -167,7 +167,7 @@ namespace Weldator.Core
                                                         bool ret = true;
                                                         if(from != null)
                                                         {
-                                                            if(((DateTime)from) < logItem.DateTime)
+                                                            if(((DateTime)from) > logItem.DateTime)
                                                             {
 
                                                                 ret = false;
@@ -175,7 +175,7 @@ namespace Weldator.Core
                                                         }
                                                         if (to != null)
                                                         {
-                                                            if (((DateTime)to) > logItem.DateTime)
+                                                            if (((DateTime)to) < logItem.DateTime)
                                                             {
 
                                                                 ret = false;

@@ -143,16 +143,16 @@ namespace Weldator.Core.Collection.ThreadSafe
             if(_Status.TrySetFlag(Status.Get, Status.Clear | Status.Resize, true))
             {
                 int CopyCount = 0;
-                // Copy length is taken from the shorter of the two arrays minus arrayIndex, and
-                // arrayIndex is used as both the source and the target start.
-                if(_Values.Length < array.Length)
+                // Copies the items from the start of the collection to arrayIndex in the target, as
+                // many as the target has room for.
+                if(_Count < array.Length - arrayIndex)
                 {
-                    CopyCount = _Values.Length - arrayIndex;
+                    CopyCount = _Count;
                 }
                 else{
                     CopyCount = array.Length - arrayIndex;
                 }
-                Array.Copy(_Values, arrayIndex, array, arrayIndex, CopyCount);
+                Array.Copy(_Values, 0, array, arrayIndex, CopyCount);
                 _Status.TryRemoveFlag(Status.Get);
             }
         }      
