@@ -92,13 +92,13 @@ public class Management<TypePlugIn>
             return (int)Error.PathIsEmpty;
         }
 
-        // Only backslash is treated as a separator, so the file-or-folder decision depends on the
-        // last segment of a Windows-style path. Example: "C:\Plug\A.dll" gives "\A.dll" with the
-        // dot at 2, so it is handled as a file.
-        var IndexExtension = Path.LastIndexOf('\\');
+        // Backslash and the platform's separator both end a folder, so the file-or-folder decision
+        // depends on the last segment. Example: "C:\Plug\A.dll" gives "\A.dll" with the dot at 2,
+        // so it is handled as a file.
+        var IndexExtension = Path.LastIndexOfAny(new[] { '\\', System.IO.Path.DirectorySeparatorChar });
         string filename = Path.Substring(Math.Max(IndexExtension, 0));
         IndexExtension = filename.LastIndexOf('.');
-        // The index must be above 0, and the segment keeps its leading backslash, so a name that
+        // The index must be above 0, and the segment keeps its leading separator, so a name that
         // only starts with a dot still has its dot past index 0 and is handled as a file.
         if (IndexExtension > 0)
         {

@@ -1,0 +1,2 @@
+DECLARE @ID Integer;
+DELETE FROM DatabaseTransfer WHERE ID = @ID;

@@ -1,0 +1,2 @@
+DECLARE @ID Integer;
+DELETE FROM Device WHERE ID = @ID;

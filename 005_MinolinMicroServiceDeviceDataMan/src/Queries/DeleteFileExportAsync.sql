@@ -1,0 +1,2 @@
+DECLARE @ID Integer;
+DELETE FROM FileExport WHERE ID = @ID;

@@ -1,0 +1,3 @@
+DECLARE @FileExportID Integer;
+DECLARE @FileExportFieldID Integer;
+DELETE FROM FileExportField WHERE FileExportID = @FileExportID OR ID = @FileExportFieldID;

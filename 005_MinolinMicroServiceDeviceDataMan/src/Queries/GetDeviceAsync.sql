@@ -1,0 +1,2 @@
+DECLARE @ID Integer;
+SELECT ID, Name, Serial, IsEnable FROM Device WHERE ID = @ID;

@@ -1,0 +1,1 @@
+SELECT ID, Name, Serial, IsEnable FROM Device ORDER BY ID;

@@ -1,0 +1,3 @@
+DECLARE @TransferID Integer;
+DECLARE @TransferFieldID Integer;
+SELECT EXISTS (SELECT 1 FROM DatabaseTransferField WHERE DatabaseTransferID = @TransferID OR ID = @TransferFieldID);
