@@ -145,6 +145,9 @@ namespace Minolin.Core.SDK.Welnebex
             if (prvCountnute != null) throw new ArgumentNullException("Dont Use to await");
             Interlocked.Exchange(ref prvContext, SynchronizationContext.Current);
             Interlocked.Exchange(ref prvCountnute, continuation);
+            // An item or the end may have come in after IsCompleted was read and before the
+            // continuation was stored; it is then run here, once.
+            if (!prvIsRunning || !prvQueue.IsEmpty) Interlocked.Exchange(ref prvCountnute, null)?.Invoke();
         }
         /// <summary>
         /// An await completes synchronously when an item is queued or production has ended, which

@@ -63,6 +63,9 @@ namespace Minolin.Core.SDK.Welnebex.WebSocket
             }
             Interlocked.Exchange(ref _Context, SynchronizationContext.Current);
             Interlocked.Exchange(ref _Completed, continuation);
+            // The result may have come in after IsCompleted was read and before the continuation
+            // was stored; it is then run here, once.
+            if (_IsCompleted) Interlocked.Exchange(ref _Completed, null)?.Invoke();
         }
 
         public bool IsCompleted

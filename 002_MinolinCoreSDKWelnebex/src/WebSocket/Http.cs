@@ -206,7 +206,7 @@ namespace Minolin.Core.SDK.Welnebex.WebSocket
             OnLogSystem?.Invoke("GetHttpRequestAsync Call", SystemLogType.Info);
             // Awaiting the queue waits for an item; false means nothing can be taken and null is
             // returned.
-            if (await _httpRequests)
+            if (await (IAwaiterCollection<HttpRequest>)_httpRequests)
             {
                 OnLogSystem?.Invoke("GetHttpRequestAsync return", SystemLogType.Info);
                 return _httpRequests.Current;

@@ -477,7 +477,7 @@ namespace Minolin.Core.SDK.Welnebex.WebSocket
                 secondByte = (byte)((IsMask ? 0x80 : 0x0) | 0x7f);
                 lengthBytes = BitConverter.GetBytes((long)data.Length);
             }
-            else if (data.Length > 127)
+            else if (data.Length > 125)
             {
                 secondByte = (byte)((IsMask ? 0x80 : 0x0) | 0x7e);
                 lengthBytes = BitConverter.GetBytes((UInt16)data.Length);

@@ -86,7 +86,7 @@ namespace Minolin.Core.SDK.Welnebex.WebSocket
             {
                 // Example: a payload of 100 puts 100 in the second byte and gives a 2-byte header,
                 // or 6 bytes when masked.
-                if (value < 127)
+                if (value < 126)
                 {
                     _Two |= (byte)value;
                     _HeaderLength = (byte)((IsMask ? 4 : 0) + 2);
