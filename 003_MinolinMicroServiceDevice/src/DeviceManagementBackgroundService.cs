@@ -148,6 +148,8 @@ namespace Minolin.MicroService.Device
                             var Model = JsonSerializer.Deserialize<SchedulingModel>(Scheduling);
                             if (Model != null)
                             {
+                                _SchedulingModel = Model;
+                                RunScheduling();
                             }
                         }
                     }
@@ -210,7 +212,7 @@ namespace Minolin.MicroService.Device
 
                         if (DeviceAgent != null)
                         {
-                            var TestLogs = DeviceManager.GetLogs(DeviceAgent, true);
+                            var TestLogs = DeviceManager.GetLogs(DeviceAgent, true, null, null);
 
                             if (TestLogs != null && TestLogs.Count() > 0)
                             {

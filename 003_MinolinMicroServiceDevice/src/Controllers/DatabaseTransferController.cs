@@ -1,5 +1,4 @@
 using Microsoft.AspNetCore.Http;
-using Minolin.Core.Exception;
 using Minolin.MicroService.Device.DataManagement.DataBase;
 using Minolin.MicroService.Device.DataManagement.DataBase.Model;
 using Minolin.MicroService.Device.Definitions;

@@ -358,7 +358,7 @@ namespace Minolin.MicroService.Device.Definitions
 		/// Rebuilt on every read. Enum-backed choices use localized names keyed EnumName_Member,
 		/// and the member name is used when none is found.
 		/// </summary>
-		public List<(byte, string)>? Constraints
+		public List<(byte ID, string Name)>? Constraints
 		{
 			get
 			{

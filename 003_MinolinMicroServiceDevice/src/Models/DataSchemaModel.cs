@@ -1,5 +1,4 @@
 using Minolin.MicroService.Device.Definitions;
-using Minolin.MicroService.ServiceModel.Net.Models;
 
 namespace Minolin.MicroService.Device.Models
 {

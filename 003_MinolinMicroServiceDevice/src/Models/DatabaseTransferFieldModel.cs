@@ -65,8 +65,10 @@ public record DatabaseTransferFieldModel: IFormatInfoProvider
             }
 
 
-            if (Formatting == null)
+            // Only a column that is not binary is converted by type, and only without Formatting.
+            if (type && Formatting == null)
             {
+                type = false;
                 switch (DestinationFieldType)
                 {
                     case SqlDbType.TinyInt:
