@@ -54,6 +54,7 @@ namespace Minolin.MicroService.Device
                             // Instance is read only after Create has run.
                             Management[DatabaseSelectedName]?.Create();
                             Storage = Management[DatabaseSelectedName]?.Instance;
+                            CreateTables(Storage);
                         }
                     }
                 }
@@ -100,6 +101,35 @@ namespace Minolin.MicroService.Device
             var RunAsyncTask = Host.RunAsync();
             return RunAsyncTask;
         }
+
+        /// <summary>
+        /// Makes the storage tables and, while they hold no layout or no transfer, stores the
+        /// defaults, which become the built-in layout 1 and transfer 1.
+        /// </summary>
+        private static void CreateTables(IStorageData storage)
+        {
+            if (storage == null || storage.CreateDatabase() != 0) return;
+            storage.CreateTable<DataManagement.DataBase.Device>(nameof(DataManagement.DataBase.Device));
+            storage.CreateTable<FileExport>(nameof(FileExport));
+            storage.CreateTable<FileExportField>(nameof(FileExportField));
+            storage.CreateTable<ExportConversion>(nameof(ExportConversion));
+            storage.CreateTable<DatabaseTransfer>(nameof(DatabaseTransfer));
+            storage.CreateTable<DatabaseTransferField>(nameof(DatabaseTransferField));
+            storage.CreateTable<TransferConversion>(nameof(TransferConversion));
+            storage.CreateTable<Setting>(nameof(Setting));
+            if (storage.GetFileExportAsync(null).Result.Output?.Any() == false)
+            {
+                new DefaultFileExport().SetFileExportSettings(new FileExportModel(true)).Wait();
+                FileExportBase.LoadDefault();
+            }
+            if (storage.GetDatabaseTransferAsync(null).Result.Output?.Any() == false)
+            {
+                new DatabaseTransferController(null).SetDatabaseTransferSettings(new DatabaseTransferModel(true)).Wait();
+                DatabaseTransferController.LoadDefault();
+            }
+        }
+
+        private class DefaultFileExport() : FileExportBase(null);
 
         public IDeviceManager DeviceManager { get; set; }
 

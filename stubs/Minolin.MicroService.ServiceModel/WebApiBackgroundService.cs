@@ -86,8 +86,9 @@ public abstract class WebApiBackgroundService : BackgroundService
         IResult result;
         try
         {
-            if (context.Request.ContentLength != 0 && !HttpMethods.IsGet(context.Request.Method))
-                body = await JsonNode.ParseAsync(context.Request.Body);
+            string text = await new StreamReader(context.Request.Body).ReadToEndAsync();
+            if (!string.IsNullOrWhiteSpace(text))
+                body = JsonNode.Parse(text);
             for (int i = 0; i < parameters.Length; i++)
             {
                 if (parameters[i].IsOut) continue;

@@ -81,7 +81,7 @@ namespace TerminalStandIn
         {
             var log = AddLog(userId, mode, inOut);
             long id = -Interlocked.Increment(ref prvPunchID);
-            var answer = new TaskCompletionSource<JObject>();
+            var answer = new TaskCompletionSource<JObject>(TaskCreationOptions.RunContinuationsAsynchronously);
             prvPunches[id] = answer;
             await SendAsync(new JObject { ["ID"] = id, ["Command"] = TRAFFIC, ["Data"] = log });
             return await answer.Task.WaitAsync(TimeSpan.FromSeconds(10));

@@ -150,7 +150,7 @@ public class DeviceBase<T>(DeviceManagementBackgroundService service)
                     DBResult<int> adResult = await DeviceManagementBackgroundService.Storage.EditDeviceAsync(dv);
                     // The in-memory device is refreshed only when storage reports at least one
                     // affected row.
-                    if (adResult.Result > 0)
+                    if (adResult.Output > 0)
                     {
                         T? deviceT = prvService.DeviceManager?.Devices?.FirstOrDefault(n => n.ID == device.ID) as T;
                         if (deviceT != null)
