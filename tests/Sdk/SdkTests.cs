@@ -50,13 +50,13 @@ public class SdkTests : IDisposable
     [Fact]
     public async Task Terminal_connects_and_disconnects_with_events_and_keeps_its_device_object()
     {
-        var connected = new List<string>();
+        var connected = new TaskCompletionSource<string>();
         var disconnected = new TaskCompletionSource<string>();
-        prvServer.OnConnected += n => { connected.Add(n.Serial); return true; };
+        prvServer.OnConnected += n => { connected.TrySetResult(n.Serial); return true; };
         prvServer.OnDisconnected += n => disconnected.TrySetResult(n.Serial);
 
         var (terminal, device) = await ConnectAsync();
-        Assert.Equal(new[] { "S1" }, connected);
+        Assert.Equal("S1", await connected.Task.WaitAsync(TimeSpan.FromSeconds(5)));
         Assert.True(device.IsConnected);
         Assert.Same(device, prvServer.Devices.Single());
 
