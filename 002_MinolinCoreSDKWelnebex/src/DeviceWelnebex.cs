@@ -76,6 +76,8 @@ namespace Minolin.Core.SDK.Welnebex
             }
             catch (Exception)
             {
+                // A frame the WebSocket can't take ends the connection for the terminal too.
+                _ = socket.Close().ContinueWith(n => n.Exception);
             }
             if (Interlocked.CompareExchange(ref prvSocket, null, socket) == socket)
             {

@@ -61,6 +61,8 @@ namespace TerminalStandIn
         #region Connection
         public async Task ConnectAsync(Uri server, string userName = null, string password = null)
         {
+            // The SDK's WebSocket answers pings but takes no unasked pong, so no keep-alive is sent.
+            prvSocket.Options.KeepAliveInterval = TimeSpan.Zero;
             prvSocket.Options.SetRequestHeader("Serial", Serial);
             if (userName != null || password != null)
                 prvSocket.Options.SetRequestHeader("Authorization", "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes($"{userName}:{password}")));
