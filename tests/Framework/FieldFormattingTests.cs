@@ -2,35 +2,22 @@ using System.Data;
 using Microsoft.AspNetCore.Http;
 using Minolin.MicroService.Device.Definitions;
 using Minolin.MicroService.Device.Models;
+using Minolin.MicroService.Device.Timmy.Server.Definitions;
 using Xunit;
 
 namespace Tests.Framework;
 
 public class FieldFormattingTests
 {
-    public class Log : IAttendanceLog
-    {
-        public long PersonnelCode { get; set; }
-        public DateTime Date { get; set; }
-        public uint DeviceID { get; set; }
-        public AttendanceLogType LogType { get; set; }
-        public IdentificationMode AuthenticationType { get; set; }
-        public byte[] Image { get; set; }
-    }
-
-    public class Gate : DeviceBaseModel
-    {
-    }
-
-    private static readonly Log Punch = new Log
+    private static readonly AttendanceLog Punch = new AttendanceLog
     {
         PersonnelCode = 42, Date = new DateTime(2026, 3, 21, 14, 5, 9), DeviceID = 3, LogType = AttendanceLogType.Enter,
         AuthenticationType = IdentificationMode.Card
     };
 
-    private static readonly Dictionary<uint, DeviceBaseModel> Devices = new() { [3] = new Gate { ID = 3, Name = "Front gate" } };
+    private static readonly Dictionary<uint, DeviceBaseModel> Devices = new() { [3] = new DeviceModel { ID = 3, Name = "Front gate" } };
 
-    private static (IResult, string) Write(FileExportModel layout, params Log[] logs)
+    private static (IResult, string) Write(FileExportModel layout, params AttendanceLog[] logs)
     {
         using var text = new MemoryStream();
         using var writer = new StreamWriter(text);
@@ -42,7 +29,7 @@ public class FieldFormattingTests
     [Fact]
     public void The_default_layout_writes_quoted_padded_fields_one_record_a_line()
     {
-        var second = new Log { PersonnelCode = 7, Date = new DateTime(2026, 12, 1, 8, 0, 0), LogType = AttendanceLogType.Exit };
+        var second = new AttendanceLog { PersonnelCode = 7, Date = new DateTime(2026, 12, 1, 8, 0, 0), LogType = AttendanceLogType.Exit };
         var (result, text) = Write(new FileExportModel(true), Punch, second);
         Assert.Null(result);
         Assert.Equal("\"0000000042\",\"02:05:09\",\"1405/01/01\",\"226\",\"08\",\"000\"" + Environment.NewLine
