@@ -43,7 +43,6 @@ namespace Minolin.Core.SDK.Welnebex
         /// </summary>
         public event RealTimeTraffic OnRealTimeTraffic;
 
-        public ushort Port => prvPort;
         /// <summary>
         /// How long a request waits for the terminal's answer.
         /// </summary>

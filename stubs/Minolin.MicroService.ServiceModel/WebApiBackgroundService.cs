@@ -26,16 +26,8 @@ public abstract class WebApiBackgroundService : BackgroundService
 
     protected WebApiBackgroundService(IServiceProvider serviceProvider, LoggerBase loggerBase, IServiceDiscovery discovery, IWebApiSettings webApiSettings)
     {
-        ServiceProvider = serviceProvider;
-        Logger = loggerBase;
-        Discovery = discovery;
         prvSettings = webApiSettings;
     }
-
-    public IServiceProvider ServiceProvider { get; }
-    public LoggerBase Logger { get; }
-    public IServiceDiscovery Discovery { get; }
-    public IWebApiSettings Settings => prvSettings;
 
     /// <summary>
     /// The controller classes whose actions the web API serves.

@@ -7,7 +7,6 @@
 // the parameters sent. A UNIQUE violation answers error 2627 and a FOREIGN KEY violation 547.
 using Microsoft.Data.Sqlite;
 using System.Buffers.Binary;
-using System.Numerics;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
