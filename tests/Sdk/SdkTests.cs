@@ -88,6 +88,29 @@ public class SdkTests : IDisposable
     }
 
     [Fact]
+    public async Task Stopping_the_server_or_a_connection_reset_before_its_request_leaves_the_process_running()
+    {
+        for (int i = 0; i < 200; i++)
+        {
+            ushort port = FreePort();
+            var server = new ServerWelnebex(port);
+            server.Start();
+            using var client = new TcpClient();
+            client.Connect(IPAddress.Loopback, port);
+            server.Stop();
+        }
+        for (int i = 0; i < 100; i++)
+        {
+            using var client = new TcpClient();
+            client.Connect(IPAddress.Loopback, prvUri.Port);
+            client.Client.LingerState = new LingerOption(true, 0);
+            client.Client.Close();
+        }
+        var (_, device) = await ConnectAsync();
+        Assert.True(device.IsConnected);
+    }
+
+    [Fact]
     public async Task Clock_is_read_and_set()
     {
         var (terminal, device) = await ConnectAsync();

@@ -233,7 +233,15 @@ namespace Minolin.Core.SDK.Welnebex.WebSocket
                     }
                     return s;
                     });
-                _Socket.BeginAccept(cTask.AsyncCallback, _Socket);
+                // A BeginAccept that throws, as on a listener closed meanwhile, gives null too.
+                try
+                {
+                    _Socket.BeginAccept(cTask.AsyncCallback, _Socket);
+                }
+                catch
+                {
+                    return null;
+                }
                 return await cTask;
             }
             return null;
@@ -243,7 +251,16 @@ namespace Minolin.Core.SDK.Welnebex.WebSocket
             byte[] Buffer = new byte[14336];
             CTask<int?> cTaskReceive = new CTask<int?>(n => {
                 OnLogSystem?.Invoke("ReceiveAsync return Data", SystemLogType.Info);
-                return (n.AsyncState as Socket)?.EndReceive(n);
+                // A failed receive, such as a connection reset by the peer, gives null and the
+                // request is dropped; BeginReceive runs this at once when the reset came first.
+                try
+                {
+                    return (n.AsyncState as Socket)?.EndReceive(n);
+                }
+                catch
+                {
+                    return null;
+                }
             });
 
             socket.BeginReceive(Buffer, 0, Buffer.Length, SocketFlags.None, cTaskReceive.AsyncCallback, socket);
