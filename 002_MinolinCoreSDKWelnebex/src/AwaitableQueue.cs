@@ -62,6 +62,8 @@ namespace Minolin.Core.SDK.Welnebex
         public void Add(T item)
         {
             prvQueue?.Enqueue(item);
+            // A full fence, so that OnCompleted either sees the item or its continuation is seen here.
+            Interlocked.MemoryBarrier();
             if (prvIsRunning)
             {
                 if (prvCountnute != null)
@@ -87,6 +89,7 @@ namespace Minolin.Core.SDK.Welnebex
             // All items are queued before a single wake-up, so the consumer sees the whole batch
             // at once.
             foreach (var item in enumerable) prvQueue.Enqueue(item);
+            Interlocked.MemoryBarrier();
             if (prvIsRunning)
             {
                 if (prvCountnute != null)
@@ -110,6 +113,7 @@ namespace Minolin.Core.SDK.Welnebex
             if (prvIsRunning)
             {
                 prvIsRunning = false;
+                Interlocked.MemoryBarrier();
                 if (prvCountnute != null)
                 {
                     if (prvContext != null)
@@ -192,7 +196,7 @@ namespace Minolin.Core.SDK.Welnebex
                     // The compare-exchange creates the event only once, even when two threads race
                     // to create it.
                     Interlocked.CompareExchange(ref prvResetEvent, new ManualResetEventSlim(false), null);
-                    prvResetEvent.Wait();
+                    if (prvIsRunning && prvQueue.IsEmpty) prvResetEvent.Wait();
                     // Reset right after waking so the next wait blocks again; a Set that arrives
                     // between Wait and Reset is lost, and the loop then checks the queue again.
                     prvResetEvent.Reset();

@@ -47,7 +47,7 @@ namespace Minolin.Core.SDK.Welnebex
             {
                 word[i] = (byte)(BitConverter.ToUInt16(bData, i * 2) - random);
             }
-            var bData1 = Encoding.ASCII.GetString(word,0,word.Length);
+            var bData1 = Encoding.ASCII.GetString(word,1,word.Length - 1);
             var splits = bData1.Split('\n');
             var result = new List<MAC>();
             foreach (var item in splits)

@@ -105,6 +105,7 @@ namespace Minolin.Core.SDK.Welnebex
             bool prvResult = false;
             do
             {
+                prvOriginalFlags = prvFlags;
                 prvTemp = Interlocked.CompareExchange(ref prvFlags,
                     prvOriginalFlags | prvExtension, prvOriginalFlags);
                 prvResult = (prvTemp == prvOriginalFlags) &&

@@ -3,6 +3,7 @@ using Newtonsoft.Json.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Net.WebSockets;
+using System.Text;
 using TerminalStandIn;
 using Xunit;
 
@@ -108,6 +109,55 @@ public class SdkTests : IDisposable
         }
         var (_, device) = await ConnectAsync();
         Assert.True(device.IsConnected);
+    }
+
+    /// <summary>
+    /// A terminal's frames as a plain socket sends them (masked), and its reader over the same socket.
+    /// </summary>
+    private async Task<(Socket, WebSocket)> ConnectRawAsync(string serial)
+    {
+        var socket = new Socket(SocketType.Stream, ProtocolType.Tcp) { NoDelay = true };
+        await socket.ConnectAsync(IPAddress.Loopback, prvUri.Port);
+        string credentials = Convert.ToBase64String(Encoding.UTF8.GetBytes("admin:secret"));
+        await socket.SendAsync(Encoding.ASCII.GetBytes("GET / HTTP/1.1\r\nHost: x\r\nConnection: Upgrade\r\nUpgrade: websocket\r\n" +
+            $"Sec-WebSocket-Key: dGhlIHNhbXBsZSBub25jZQ==\r\nSec-WebSocket-Version: 13\r\nSerial: {serial}\r\nAuthorization: Basic {credentials}\r\n\r\n"));
+        var head = new StringBuilder();
+        var one = new byte[1];
+        while (!head.ToString().EndsWith("\r\n\r\n") && await socket.ReceiveAsync(one) == 1) head.Append((char)one[0]);
+        Assert.StartsWith("HTTP/1.1 101", head.ToString());
+        return (socket, WebSocket.CreateFromStream(new NetworkStream(socket), false, null, TimeSpan.Zero));
+    }
+
+    private static byte[] MaskedFrame(string text)
+    {
+        var payload = Encoding.UTF8.GetBytes(text);
+        var head = payload.Length < 126 ? new byte[] { 0x81, (byte)(0x80 | payload.Length) } : new byte[] { 0x81, 0xFE, (byte)(payload.Length >> 8), (byte)payload.Length };
+        var mask = new byte[] { 1, 2, 3, 4 };
+        return head.Concat(mask).Concat(payload.Select((n, i) => (byte)(n ^ mask[i % 4]))).ToArray();
+    }
+
+    [Fact]
+    public async Task Split_frames_of_a_terminal_are_read_whole()
+    {
+        var (socket, reader) = await ConnectRawAsync("R1");
+        prvServer.OnRealTimeTraffic += n => { n.Message = $"Hello {n.UserID}"; return true; };
+        var first = MaskedFrame("{\"ID\":-1,\"Command\":8,\"Data\":{\"UserID\":1}}");
+        string text = "{\"ID\":-2,\"Command\":8,\"Data\":{\"UserID\":2},\"Pad\":\"\"}";
+        var second = MaskedFrame(text.Insert(text.Length - 2, new string('x', 200 - text.Length)));
+        // The second frame (200 bytes of payload) comes in three pieces, the first behind a whole frame.
+        await socket.SendAsync(first.Concat(second.Take(158)).ToArray());
+        await Task.Delay(200);
+        await socket.SendAsync(second.Skip(158).Take(45).ToArray());
+        await Task.Delay(200);
+        await socket.SendAsync(second.Skip(203).ToArray());
+
+        var buffer = new byte[1024];
+        foreach (var expected in new[] { "Hello 1", "Hello 2" })
+        {
+            var received = await reader.ReceiveAsync(buffer, CancellationToken.None).WaitAsync(TimeSpan.FromSeconds(5));
+            Assert.Equal(expected, JObject.Parse(Encoding.UTF8.GetString(buffer, 0, received.Count))["Data"].Value<string>("Message"));
+        }
+        socket.Dispose();
     }
 
     [Fact]

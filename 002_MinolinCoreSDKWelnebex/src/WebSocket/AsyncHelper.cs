@@ -39,6 +39,8 @@ namespace Minolin.Core.SDK.Welnebex.WebSocket
         {
             _result = _AsyncResult(asyncResult);
             _IsCompleted = true;
+            // A full fence, so that OnCompleted either sees the result or its continuation is seen here.
+            Interlocked.MemoryBarrier();
             if (_Completed != null)
             {
                 if (_Context != null)

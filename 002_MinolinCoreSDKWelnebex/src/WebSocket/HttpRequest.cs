@@ -13,8 +13,9 @@ namespace Minolin.Core.SDK.Welnebex.WebSocket
     internal class HttpRequest
     {
         /// <summary>
-        /// Shared across all requests and created on first use.
+        /// Created on first use in each thread, as one instance can't hash on two threads at once.
         /// </summary>
+        [ThreadStatic]
         private static SHA1? _SHA1;
 
         /// <summary>

@@ -383,7 +383,7 @@ namespace Minolin.Core.SDK.Welnebex.WebSocket
                     if (_MessageHeader.IsMask && _MessageHeader.Mask != null)
                     {
                         byte[] dataReturn = null;
-                        if (_MessageHeader.PayloadLength < size)
+                        if (_MessageHeader.TotalLength <= size)
                         {
                             dataReturn = new byte[_MessageHeader.PayloadLength];
                         }

@@ -25,13 +25,13 @@ namespace Minolin.Core.SDK.Welnebex.WebSocket
         }
         public bool RSV1
         {
-            get { return (_One & 0x10) == 0x10; }
+            get { return (_One & 0x40) == 0x40; }
             set
             {
                 if (value)
-                    _One |= 0x10;
+                    _One |= 0x40;
                 else
-                    _One &= 0xEF;
+                    _One &= 0xBF;
             }
         }
         public bool RSV2
@@ -47,13 +47,13 @@ namespace Minolin.Core.SDK.Welnebex.WebSocket
         }
         public bool RSV3
         {
-            get { return (_One & 0x40) == 0x40; }
+            get { return (_One & 0x10) == 0x10; }
             set
             {
                 if (value)
-                    _One |= 0x40;
+                    _One |= 0x10;
                 else
-                    _One &= 0xBF;
+                    _One &= 0xEF;
             }
         }
 
