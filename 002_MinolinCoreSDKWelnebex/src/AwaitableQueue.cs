@@ -129,7 +129,8 @@ namespace Minolin.Core.SDK.Welnebex
         public bool IsAwaitable { get { return prvIsRunning; } }
 
         /// <summary>
-        /// Only stores the exception; nothing in this class reads it or rethrows it.
+        /// The exception is thrown to the consumer in place of the end of the stream, once the queued
+        /// items are read.
         /// </summary>
         public void SetException(Exception exception)
         {
@@ -167,7 +168,7 @@ namespace Minolin.Core.SDK.Welnebex
         /// <summary>
         /// False means the queue was empty, which after completion marks the end of the stream.
         /// </summary>
-        bool IAwaiterCollection<T>.GetResult() => prvQueue.TryDequeue(out prvLastValue);
+        bool IAwaiterCollection<T>.GetResult() => prvQueue.TryDequeue(out prvLastValue) || (prvException != null ? throw prvException : false);
         
         IEnumerator<T> IEnumerable<T>.GetEnumerator()
         {
@@ -200,12 +201,12 @@ namespace Minolin.Core.SDK.Welnebex
                     // Reset right after waking so the next wait blocks again; a Set that arrives
                     // between Wait and Reset is lost, and the loop then checks the queue again.
                     prvResetEvent.Reset();
-                    if (!prvIsRunning && prvQueue.IsEmpty) return false;
+                    if (!prvIsRunning && prvQueue.IsEmpty) return prvException != null ? throw prvException : false;
                     if (prvQueue.TryDequeue(out prvLastValue)) return true;
                 }
             } while (prvIsRunning);
             // Reached only after completion, when the loop has exited.
-            return !prvQueue.IsEmpty;
+            return prvQueue.TryDequeue(out prvLastValue) || (prvException != null ? throw prvException : false);
         }
         void IEnumerator.Reset()
         {

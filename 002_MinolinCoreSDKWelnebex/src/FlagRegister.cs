@@ -11,6 +11,11 @@ namespace Minolin.Core.SDK.Welnebex
     {
         private ConcurrentQueue<Action> _CompleteActions;
         private SynchronizationContext _Context = null;
+        /// <summary>
+        /// 1 once Set has run, until an await takes it; a Set that comes before the await's
+        /// continuation is queued is not lost.
+        /// </summary>
+        private int _IsSet;
 
         public AwaitableWaitHandler()
         {
@@ -24,11 +29,12 @@ namespace Minolin.Core.SDK.Welnebex
             }
             Interlocked.Exchange(ref _Context, SynchronizationContext.Current);
             _CompleteActions.Enqueue(continuation);
+            if (Interlocked.Exchange(ref _IsSet, 0) == 1) Set();
         }
 
         public bool IsCompleted
         {
-            get;
+            get { return Interlocked.Exchange(ref _IsSet, 0) == 1; }
         }
 
         public AwaitableWaitHandler GetAwaiter()
@@ -43,6 +49,7 @@ namespace Minolin.Core.SDK.Welnebex
 
         public void Set()
         {
+            Interlocked.Exchange(ref _IsSet, 1);
             List<Action> tasks = new List<Action>();
             while (_CompleteActions.TryDequeue(out Action act))
             {
@@ -153,6 +160,7 @@ namespace Minolin.Core.SDK.Welnebex
             bool prvResult = false;
             do
             {
+                prvOriginalFlags = prvFlags;
                 prvTemp = Interlocked.CompareExchange(ref prvFlags,
                     prvOriginalFlags & ~prvRemove, prvOriginalFlags);
                 prvResult = (prvTemp == prvOriginalFlags) &&

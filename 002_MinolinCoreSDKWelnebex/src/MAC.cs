@@ -42,8 +42,8 @@ namespace Minolin.Core.SDK.Welnebex
                     prvMacBytes[Index] = value.Value;
                     long prvValue = (long)value;
                     long prvMask = 0xff;
-                    prvValue <<= Index * 8;
-                    prvMask <<= Index * 8;
+                    prvValue <<= (5 - Index) * 8;
+                    prvMask <<= (5 - Index) * 8;
                     prvMacNumber = (prvMacNumber & ~prvMask) | (prvValue);
                 }
             }
@@ -125,7 +125,7 @@ namespace Minolin.Core.SDK.Welnebex
                 MAC mAC = (MAC)obj;
                 if (mAC == null)
                     return 0;
-                return (int)(mAC.prvMacNumber - this.prvMacNumber);
+                return this.prvMacNumber.CompareTo(mAC.prvMacNumber);
             }
             else
                 return 0;
@@ -135,7 +135,7 @@ namespace Minolin.Core.SDK.Welnebex
         {
             if (other == null)
                 return 0;
-            return (int)(other.prvMacNumber - this.prvMacNumber);
+            return this.prvMacNumber.CompareTo(other.prvMacNumber);
         }
 
         /// <summary>

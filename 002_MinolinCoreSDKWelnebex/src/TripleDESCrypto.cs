@@ -21,6 +21,10 @@ namespace Minolin.Core.SDK.Welnebex
             return prvGenerate;
         }
         static TripleDESCrypto tripleDESCrypto;
+        /// <summary>
+        /// The one cipher's key changes with each call, so one call at a time uses it.
+        /// </summary>
+        static readonly object prvLock = new object();
         readonly TripleDES prvTripleDESCrypto;
 
         private TripleDESCrypto()
@@ -71,7 +75,7 @@ namespace Minolin.Core.SDK.Welnebex
 
         private static byte[]? Decrypt(byte[] Data)
         {
-            try
+            lock (prvLock) try
             {
                 if (tripleDESCrypto == null)
                 {
@@ -90,7 +94,7 @@ namespace Minolin.Core.SDK.Welnebex
 
         public static byte[]? Encrypt(byte[] Data)
         {
-            try
+            lock (prvLock) try
             {
                 if (tripleDESCrypto == null)
                 {

@@ -137,15 +137,15 @@ public class SdkTests : IDisposable
     }
 
     [Fact]
-    public async Task Split_frames_of_a_terminal_are_read_whole()
+    public async Task Empty_and_split_frames_of_a_terminal_are_read_whole()
     {
         var (socket, reader) = await ConnectRawAsync("R1");
         prvServer.OnRealTimeTraffic += n => { n.Message = $"Hello {n.UserID}"; return true; };
         var first = MaskedFrame("{\"ID\":-1,\"Command\":8,\"Data\":{\"UserID\":1}}");
         string text = "{\"ID\":-2,\"Command\":8,\"Data\":{\"UserID\":2},\"Pad\":\"\"}";
         var second = MaskedFrame(text.Insert(text.Length - 2, new string('x', 200 - text.Length)));
-        // The second frame (200 bytes of payload) comes in three pieces, the first behind a whole frame.
-        await socket.SendAsync(first.Concat(second.Take(158)).ToArray());
+        // An empty frame, then the second frame (200 bytes of payload) in three pieces, the first behind a whole frame.
+        await socket.SendAsync(MaskedFrame("").Concat(first).Concat(second.Take(158)).ToArray());
         await Task.Delay(200);
         await socket.SendAsync(second.Skip(158).Take(45).ToArray());
         await Task.Delay(200);
@@ -158,6 +158,35 @@ public class SdkTests : IDisposable
             Assert.Equal(expected, JObject.Parse(Encoding.UTF8.GetString(buffer, 0, received.Count))["Data"].Value<string>("Message"));
         }
         socket.Dispose();
+    }
+
+    [Fact]
+    public async Task A_terminals_keep_alive_ping_is_answered()
+    {
+        var client = new ClientWebSocket();
+        client.Options.KeepAliveInterval = TimeSpan.FromMilliseconds(100);
+        client.Options.KeepAliveTimeout = TimeSpan.FromMilliseconds(500);
+        client.Options.SetRequestHeader("Serial", "K1");
+        client.Options.SetRequestHeader("Authorization", "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("admin:secret")));
+        await client.ConnectAsync(prvUri, CancellationToken.None);
+        var receive = client.ReceiveAsync(new byte[1024], CancellationToken.None);
+        await Task.Delay(1500);
+        Assert.False(receive.IsCompleted);
+        Assert.Equal(WebSocketState.Open, client.State);
+        client.Abort();
+    }
+
+    [Fact]
+    public void Mac_addresses_set_by_byte_or_text_are_equal_and_sort_by_value()
+    {
+        MAC text = "00-1A-2B-3C-4D-5E";
+        var bytes = new MAC();
+        for (int i = 0; i < 6; i++) bytes[i] = text[i];
+        Assert.Equal(text, bytes);
+        Assert.Equal(text.GetHashCode(), bytes.GetHashCode());
+        var sorted = new List<MAC> { "FF-00-00-00-00-01", "00-00-00-00-00-02", "80-00-00-00-00-00" };
+        sorted.Sort();
+        Assert.Equal(new[] { "00-00-00-00-00-02", "80-00-00-00-00-00", "FF-00-00-00-00-01" }, sorted.Select(n => n.ToString()));
     }
 
     [Fact]

@@ -75,7 +75,11 @@ namespace Minolin.Core.SDK.Welnebex.WebSocket
 
 
             var data = await ReceiveAsync(socket);
-            if (data == null) return;
+            if (data == null)
+            {
+                socket.Close();
+                return;
+            }
             string request = Encoding.UTF8.GetString(data);
             string method = string.Empty;
             string url = string.Empty;
@@ -193,12 +197,13 @@ namespace Minolin.Core.SDK.Welnebex.WebSocket
                 }
             }
             // Requests whose method, url and version were all completed are queued; other sockets
-            // are left open without a reply.
+            // are closed without a reply.
             if(FindPart.HasFlag(StateHttpParts.Method | StateHttpParts.Url | StateHttpParts.Version))
             {
                 HttpRequest httpRequest = new HttpRequest(method, url, Headers, Body, socket);
                 _httpRequests.Add(httpRequest);
             }
+            else socket.Close();
             OnLogSystem?.Invoke("ConvertRequast Start", SystemLogType.Info);
         }
         public async Task<HttpRequest?> GetHttpRequestAsync()

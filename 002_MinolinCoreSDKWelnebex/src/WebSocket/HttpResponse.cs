@@ -43,7 +43,7 @@ namespace Minolin.Core.SDK.Welnebex.WebSocket
                 if(respanceBody != null)respance += $"Content-Length: {respanceBody.Length}\r\n";
 
                 // Example: 14:05:09 UTC on 3 Mar 2025 gives "Date: Mon, 03 Mar 2025 14:05:09 GMT".
-                respance += $"Date: {DateTime.Now.ToUniversalTime().ToString("ddd, dd MMM yyy HH:mm:ss")} GMT" + "\r\n";
+                respance += $"Date: {DateTime.Now.ToUniversalTime().ToString("ddd, dd MMM yyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture)} GMT" + "\r\n";
                 respance += $"Server: CalviTro" + "\r\n";
                 foreach(var Key in Headers.Keys)
                 {

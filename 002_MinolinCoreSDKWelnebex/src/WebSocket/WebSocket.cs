@@ -261,6 +261,8 @@ namespace Minolin.Core.SDK.Welnebex.WebSocket
                                     _MessageHeader = null;
                                     var sendHeader = new WebSocketMessageHeader();
                                     sendHeader.OpCode = WebSocketDataType.Pong;
+                                    sendHeader.PayloadLength = (ulong)(part?.Length ?? 0);
+                                    byte[] pong = ((byte[])sendHeader).Concat(part ?? new byte[0]).ToArray();
 
                                     OnLogSystem?.Invoke($"ReceiveAsync Internal SendAsync start - 2 - {Key}", SystemLogType.Info);
                                     CTask<int?> cTaskSend = new CTask<int?>(n =>
@@ -275,7 +277,7 @@ namespace Minolin.Core.SDK.Welnebex.WebSocket
                                         { }
                                         return s;
                                     });
-                                    _Socket.BeginSend(sendHeader, 0, 2, SocketFlags.None,
+                                    _Socket.BeginSend(pong, 0, pong.Length, SocketFlags.None,
                                        cTaskSend.AsyncCallback, _Socket);
 
                                     await cTaskSend;
@@ -322,7 +324,6 @@ namespace Minolin.Core.SDK.Welnebex.WebSocket
                 WebSocketMessageHeader httpMessage = new WebSocketMessageHeader();
                 httpMessage.FinalFragment = true;
                 httpMessage.OpCode = WebSocketDataType.Close;
-                httpMessage.CreateMask();
                 httpMessage.PayloadLength = 0;
                 httpMessage.RSV1 = false;
                 httpMessage.RSV2 = false;
@@ -378,7 +379,7 @@ namespace Minolin.Core.SDK.Welnebex.WebSocket
                     return null;
                 }
                 _MessageHeader = dataBuffer;
-                if (_MessageHeader.PayloadLength != 0)
+                if (_MessageHeader.PayloadLength != 0 || _MessageHeader.IsMask)
                 {
                     if (_MessageHeader.IsMask && _MessageHeader.Mask != null)
                     {

@@ -321,8 +321,7 @@ namespace Minolin.Core.SDK.Welnebex.WebSocket
 
         /// <summary>
         /// Here size is how many bytes of the buffer are actually filled, for when a larger receive
-        /// buffer is passed. The extended length is checked against size only when the frame is
-        /// masked.
+        /// buffer is passed; the extended length and the mask must both be within size.
         /// </summary>
         public static bool IsCompleteHeader(Byte[]? header, int size)
         {
@@ -351,6 +350,10 @@ namespace Minolin.Core.SDK.Welnebex.WebSocket
             else
             {
                 temp._HeaderLength = (byte)(temp.IsMask ? 6 : 2);
+            }
+            if (size < temp._HeaderLength) // Need More Bytes
+            {
+                return false;
             }
 
             if (temp.IsMask)
