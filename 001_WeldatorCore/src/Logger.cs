@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Security;
 using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -56,12 +57,11 @@ namespace Weldator.Core {
         }
         private void InitFile() {
             // The search pattern is wider than m_FilePattern, so entries are filtered again by the
-            // regex below; only the part after the last separator is kept.
-            var fls = System.IO.Directory.GetFiles(m_Directory, "LOG---" + m_FileName + "*.xml").Select(n => n.Substring(n.LastIndexOf(Path.DirectorySeparatorChar) + 1)).ToList();
+            // regex below; only the file name is kept.
+            var fls = System.IO.Directory.GetFiles(m_Directory, "LOG---" + m_FileName + "*.xml").Select(n => Path.GetFileName(n)).ToList();
             if (fls.Count > 0) {
-                // Int32.Parse throws on a matching name with no ---N index, because the optional
-                // Index group is then empty.
-                var lstFile = fls.Select(n => m_FilePattern.Match(n)).Where(n => n.Success).Select(n => new { Value = n.Value, index = Int32.Parse(n.Groups["Index"].Value) });
+                // A matching name with no ---N index counts as index 0.
+                var lstFile = fls.Select(n => m_FilePattern.Match(n)).Where(n => n.Success).Select(n => new { Value = n.Value, index = n.Groups["Index"].Success ? Int32.Parse(n.Groups["Index"].Value) : 0 });
                 m_CountFile = lstFile.Count();
                 if (m_CountFile > 0) {
                     // Appends to the highest-numbered existing file rather than starting a new
@@ -261,8 +261,14 @@ namespace Weldator.Core {
 
                     // The writer is closed after every drain, so other processes can read the file
                     // between writes.
-                    streamWirter.Flush();
-                    streamWirter.Close();
+                    try {
+                        streamWirter.Flush();
+                        streamWirter.Close();
+                    }
+                    catch (Exception) {
+                        m_IsEnable = false;
+                        e = true;
+                    }
                     streamWirter = default;
                 }
                 // A rollover only happens while the writer is still open, which in this loop is
@@ -279,9 +285,9 @@ namespace Weldator.Core {
                     // example, with MaxFile 100 and 100 files present, one file, the oldest, is
                     // removed.
                     if (m_CountFile >= m_MaxFile) {
-                        var fls = System.IO.Directory.GetFiles(m_Directory, "LOG---" + m_FileName + "*.xml").Select(n => n.Substring(n.LastIndexOf(Path.DirectorySeparatorChar) + 1)).ToList();
+                        var fls = System.IO.Directory.GetFiles(m_Directory, "LOG---" + m_FileName + "*.xml").Select(n => Path.GetFileName(n)).ToList();
                         if (fls.Count > 0) {
-                            var lstFile = fls.Select(n => m_FilePattern.Match(n)).Where(n => n.Success).Select(n => new { Value = n.Value, index = Int32.Parse(n.Groups["Index"].Value) }).ToList();
+                            var lstFile = fls.Select(n => m_FilePattern.Match(n)).Where(n => n.Success).Select(n => new { Value = n.Value, index = n.Groups["Index"].Success ? Int32.Parse(n.Groups["Index"].Value) : 0 }).ToList();
                             m_CountFile = (lstFile.Count());
                             if (m_CountFile > 0) {
                                 do {
@@ -341,12 +347,12 @@ namespace Weldator.Core {
 
             /// <summary>
             /// Builds one &lt;LOG&gt; record as a single string. A prefix set on this object takes
-            /// priority over the prefix argument, and text is appended without XML escaping.
+            /// priority over the prefix argument, and text is appended XML-escaped.
             /// </summary>
             public void AddLog(String prefix, String value, Exception exception, Object Detail) {
-                // Checks IsError even when called from the information overloads, so information
-                // is dropped while error logging is off.
-                if ((m_Logger?.m_IsEnable ?? false) && (m_Logger?.m_IsError ?? false)) {
+                // An entry without an exception also passes while information is on, as the
+                // information overloads come through here once they have checked IsInformation.
+                if ((m_Logger?.m_IsEnable ?? false) && ((m_Logger?.m_IsError ?? false) || (exception == null && (m_Logger?.m_IsInformation ?? false)))) {
                     var builder = new StringBuilder();
                     var pref = prefix;
                     if (!String.IsNullOrEmpty(m_Prefix)) {
@@ -355,42 +361,38 @@ namespace Weldator.Core {
                     builder.Append("<LOG>");
                     if (!String.IsNullOrEmpty(pref)) {
                         builder.Append("<PERFIX>");
-                        builder.Append(pref);
+                        builder.Append(SecurityElement.Escape(pref));
                         builder.Append("</PERFIX>");
                     }
                     builder.Append("<DATETIME>");
                     builder.Append(DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"));
                     builder.Append("</DATETIME>");
                     builder.Append("<MESSAGE>");
-                    builder.Append(value);
+                    builder.Append(SecurityElement.Escape(value));
                     builder.Append("</MESSAGE>");
                     if (exception != null) {
                         builder.Append("<EXCEPTION>");
                         builder.Append("<TYPE>");
-                        builder.Append(exception.GetType().FullName);
+                        builder.Append(SecurityElement.Escape(exception.GetType().FullName));
                         builder.Append("</TYPE>");
                         builder.Append("<MESSAGE>");
-                        builder.Append(exception.Message);
+                        builder.Append(SecurityElement.Escape(exception.Message));
                         builder.Append("</MESSAGE>");
                         builder.Append("<STACKTRACE>");
-                        builder.Append(exception.StackTrace);
+                        builder.Append(SecurityElement.Escape(exception.StackTrace));
                         builder.Append("</STACKTRACE>");
                         var item = exception.InnerException;
                         Int32 i = 0;
-                        // Only inner exceptions that have their own inner exception are written,
-                        // and each is nested inside the one before it. The innermost exception is
-                        // skipped.
+                        // Every inner exception is written, each nested inside the one before it.
                         while (item != null) {
-                            if (item.InnerException != null) {
-                                builder.Append("<INNEREXCEPTION>");
-                                builder.Append("<TYPE>");
-                                builder.Append(item.GetType().FullName);
-                                builder.Append("</TYPE>");
-                                builder.Append("<MESSAGE>");
-                                builder.Append(item.Message);
-                                builder.Append("</MESSAGE>");
-                                ++i;
-                            }
+                            builder.Append("<INNEREXCEPTION>");
+                            builder.Append("<TYPE>");
+                            builder.Append(SecurityElement.Escape(item.GetType().FullName));
+                            builder.Append("</TYPE>");
+                            builder.Append("<MESSAGE>");
+                            builder.Append(SecurityElement.Escape(item.Message));
+                            builder.Append("</MESSAGE>");
+                            ++i;
                             item = item.InnerException;
                         }
                         while (i > 0) {
@@ -406,7 +408,7 @@ namespace Weldator.Core {
                         builder.Append("<DETAIL>");
                         Type t = Detail.GetType();
                         if (t.IsValueType || t == typeof(String) || t.IsEnum) {
-                            builder.Append(Detail);
+                            builder.Append(SecurityElement.Escape(Detail.ToString()));
                         }
                         else {
                             this.WriteDetail(builder, t, Detail);
@@ -433,11 +435,10 @@ namespace Weldator.Core {
                     builder.Append("<ARRAY>");
                     foreach (Object item in obj2) {
                         builder.Append("<ITEM>");
-                        // A null element in a collection causes a NullReferenceException at this
-                        // GetType call.
-                        Type t = item.GetType();
-                        if (t.IsValueType || t == typeof(String) || t.IsEnum) {
-                            builder.Append(item);
+                        // A null element is written as an empty item.
+                        Type t = item?.GetType();
+                        if (t == null || t.IsValueType || t == typeof(String) || t.IsEnum) {
+                            builder.Append(SecurityElement.Escape(Convert.ToString(item)));
                         }
                         else {
                             this.WriteDetail(builder, t, item);
@@ -452,7 +453,7 @@ namespace Weldator.Core {
                     foreach (var item in propertys) {
                         builder.Append($"<{item.Name}>");
                         if (item.PropertyType.IsValueType || item.PropertyType == typeof(String) || item.PropertyType.IsEnum) {
-                            builder.Append(item.GetValue(value));
+                            builder.Append(SecurityElement.Escape(Convert.ToString(item.GetValue(value))));
                         }
                         else {
                             // The declared property type is passed down rather than the runtime

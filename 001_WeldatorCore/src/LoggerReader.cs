@@ -35,10 +35,10 @@ namespace Weldator.Core
         public LoggerReader()
             : this("LOG")
         {
-            // Only file names are kept. The path is cut at the last separator and rebuilt from
-            // m_Directory when each file is opened.
+            // Only file names are kept. The path is rebuilt from m_Directory when each file is
+            // opened.
             m_Files = Directory.GetFiles(m_Directory, "LOG---" + m_FileName + "*.xml")
-                .Select(n => n.Substring(n.LastIndexOf(Path.DirectorySeparatorChar) + 1)).ToList();
+                .Select(n => Path.GetFileName(n)).ToList();
         }
 
         public LoggerReader(string fileName, string directory)
@@ -72,7 +72,7 @@ namespace Weldator.Core
 
             // The file list is taken once here. Files created after construction are not searched.
             m_Files = Directory.GetFiles(m_Directory, "LOG---" + m_FileName + "*.xml")
-                .Select(n => n.Substring(n.LastIndexOf(Path.DirectorySeparatorChar) + 1)).ToList();
+                .Select(n => Path.GetFileName(n)).ToList();
         }
 
         /// <summary>
@@ -85,11 +85,8 @@ namespace Weldator.Core
             byte[] buffer = new byte[1024 * 64];
             int readByte = 1024 * 64;
             String logs = string.Empty;
-            // Tag names are collected into a fixed 50-character buffer. A longer name overflows it
-            // and throws IndexOutOfRangeException.
+            // Tag names and field values are collected into buffers that double when full.
             char[] TAG = new char[50];
-            // Field values are collected into a fixed 2500-character buffer. A longer message,
-            // stack trace or detail value throws IndexOutOfRangeException.
             char[] Value = new char[2500];
             int IndexTAG = 0;
             int IndexValue = 0;
@@ -104,6 +101,10 @@ namespace Weldator.Core
             // Depth counter into the detail tree used while parsing DETAIL content. The default
             // case pushes a level on every opening tag and pops one on every closing tag.
             int STK=0;
+            // How many INNEREXCEPTION tags are open; they nest, one per inner exception.
+            int InnerDepth = 0;
+            // Whether the open ITEM holds an object rather than text or nothing.
+            bool IsItemObject = false;
             int count = 0;
             foreach (String File in m_Files)
             {
@@ -126,8 +127,10 @@ namespace Weldator.Core
                         // From here readByte holds the number of characters to scan, not the
                         // number of bytes read.
                         readByte = logs.Length;
-                        do
+                        while (Index < readByte)
                         {
+                            if (IndexTAG == TAG.Length) Array.Resize(ref TAG, TAG.Length * 2);
+                            if (IndexValue == Value.Length) Array.Resize(ref Value, Value.Length * 2);
                             // Character-level state machine. '<' starts collecting a tag name and
                             // '>' ends it. Any other character outside a tag goes into the value
                             // buffer, which holds the text between the last tag and this one.
@@ -142,7 +145,7 @@ namespace Weldator.Core
                                     // ignore it, because the text before an opening tag is
                                     // whitespace or a parent value that gets reset.
                                     string ReadTAG = new string(TAG, 0, IndexTAG);
-                                    String readValue = new string(Value, 0, IndexValue);
+                                    String readValue = System.Net.WebUtility.HtmlDecode(new string(Value, 0, IndexValue));
                                     if (IsTag)
                                     {
                                         switch (ReadTAG)
@@ -447,7 +450,7 @@ namespace Weldator.Core
                                                 {
                                                     if (state.HasFlag(LogState.LOG | LogState.EXCEPTION | LogState.INNEREXCEPTION))
                                                     {
-                                                        state = state & ~LogState.INNEREXCEPTION;
+                                                        if (--InnerDepth == 0) state = state & ~LogState.INNEREXCEPTION;
                                                     }
                                                     else
                                                     {
@@ -459,6 +462,7 @@ namespace Weldator.Core
                                                     if (state.HasFlag(LogState.LOG | LogState.EXCEPTION))
                                                     {
                                                         state |= LogState.INNEREXCEPTION;
+                                                        InnerDepth++;
                                                         // Appends a new link at the end of the chain, so
                                                         // nested INNEREXCEPTION tags produce a chain in
                                                         // document order.
@@ -637,7 +641,7 @@ namespace Weldator.Core
                                                                 Value = readValue
                                                             };
                                                         }
-                                                        else
+                                                        else if (IsItemObject)
                                                         {
                                                             // An item with no text of its own reuses the node
                                                             // built from its child tag. That tag's name moves
@@ -645,6 +649,11 @@ namespace Weldator.Core
                                                             LOGDetail T1 = detail[STK];
                                                             T1.Value = T1.Name;
                                                             T1.Name = "Item";
+                                                        }
+                                                        else
+                                                        {
+                                                            // An empty item, as written for a null element.
+                                                            detail[STK] = new LOGDetail() { Name = "Item" };
                                                         }
                                                         
                                                     }
@@ -658,6 +667,7 @@ namespace Weldator.Core
                                                     if (state.HasFlag(LogState.LOG | LogState.DETAIL | LogState.ARRAY) && (state & ~(LogState.LOG | LogState.DETAIL | LogState.ARRAY)) == LogState.NONE)
                                                     {
                                                         state |= LogState.ITEM;
+                                                        IsItemObject = false;
                                                     }
                                                     else
                                                     {
@@ -711,6 +721,7 @@ namespace Weldator.Core
                                                         // line 539 removes when the matching closing tag
                                                         // arrives.
                                                         STK++;
+                                                        IsItemObject = true;
                                                     }
                                                     else
                                                     {
@@ -761,11 +772,12 @@ namespace Weldator.Core
                                     break;
                             }
                             Index++;
-                        } while (Index < readByte);
+                        }
                         // Drops every character up to the end of the last complete LOG entry. Only
                         // the unfinished tail stays and is joined with the next 64 KB chunk, so an
                         // entry split across two reads is still rebuilt as a whole.
                         logs = logs.Substring(LastIndexLog);
+                        LastIndexLog = 0;
                         Index = logs.Length;
 
                     } while (Reader.Position < Reader.Length);

@@ -29,11 +29,15 @@ public class CollectionTests
     }
 
     [Fact]
-    public void CopyTo_copies_from_the_start_to_the_array_index()
+    public void CopyTo_copies_from_the_start_to_the_array_index_and_a_failed_copy_releases_the_collection()
     {
         var collection = new Collection<int> { 1, 2, 3 };
         var array = new int[6];
         collection.CopyTo(array, 2);
         Assert.Equal(new[] { 0, 0, 1, 2, 3, 0 }, array);
+
+        Assert.ThrowsAny<ArgumentException>(() => collection.CopyTo(array, 7));
+        Assert.True(Task.Run(collection.Clear).Wait(TimeSpan.FromSeconds(5)));
+        Assert.Empty(collection);
     }
 }

@@ -60,4 +60,33 @@ public class LoggerTests
         Assert.Empty(Search(folder, isDetail: true, detailName: "Other"));
         Assert.Equal(2, Search(folder, isDetail: false).Count);
     }
+
+    [Fact]
+    public void Information_is_written_with_errors_off_and_long_nested_marked_up_or_null_content_reads_back()
+    {
+        string folder = "logs-" + Guid.NewGuid().ToString("N");
+        Directory.CreateDirectory(Path.Combine(AppContext.BaseDirectory, folder));
+        string longText = new string('x', 150_000);
+        var inner = new ArgumentException("middle", new FormatException("root"));
+        using (var logger = new Logger("app", folder, information: true, error: false, detail: true))
+        {
+            logger.Info.AddLog("a < b & c");
+            logger.Info.AddLog(longText);
+            logger.Info.AddLog("list", new List<string> { "a", null });
+        }
+        // An empty file under a name without an index, which the logger's pattern accepts.
+        File.WriteAllText(Path.Combine(AppContext.BaseDirectory, folder, "LOG---app---2026_01_01_10_00_00.xml"), "");
+        using (var logger = new Logger("app", folder))
+        {
+            logger.Error.AddLog("failed", new InvalidOperationException("outer <x>", inner));
+        }
+        var all = Search(folder);
+        Assert.Equal(new[] { "a < b & c", longText, "list", "failed" }, all.Select(n => n.Message));
+        Assert.Equal("Array", all[2].Detail.Value);
+        Assert.Equal(new[] { "a", null }, all[2].Detail.Items.Select(n => n.Value));
+        var exception = all[3].Exception;
+        Assert.Equal("outer <x>", exception.Message);
+        Assert.Equal(("middle", "root"), (exception.InnerException.Message, exception.InnerException.InnerException.Message));
+        Assert.Equal(typeof(FormatException).FullName, exception.InnerException.InnerException.TypeName);
+    }
 }

@@ -142,18 +142,24 @@ namespace Weldator.Core.Collection.ThreadSafe
         {
             if(_Status.TrySetFlag(Status.Get, Status.Clear | Status.Resize, true))
             {
-                int CopyCount = 0;
-                // Copies the items from the start of the collection to arrayIndex in the target, as
-                // many as the target has room for.
-                if(_Count < array.Length - arrayIndex)
+                try
                 {
-                    CopyCount = _Count;
+                    int CopyCount = 0;
+                    // Copies the items from the start of the collection to arrayIndex in the target, as
+                    // many as the target has room for.
+                    if(_Count < array.Length - arrayIndex)
+                    {
+                        CopyCount = _Count;
+                    }
+                    else{
+                        CopyCount = array.Length - arrayIndex;
+                    }
+                    Array.Copy(_Values, 0, array, arrayIndex, CopyCount);
                 }
-                else{
-                    CopyCount = array.Length - arrayIndex;
+                finally
+                {
+                    _Status.TryRemoveFlag(Status.Get);
                 }
-                Array.Copy(_Values, 0, array, arrayIndex, CopyCount);
-                _Status.TryRemoveFlag(Status.Get);
             }
         }      
         public IEnumerator<T> GetEnumerator()

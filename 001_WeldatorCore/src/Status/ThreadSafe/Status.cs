@@ -55,8 +55,7 @@ namespace Weldator.Core.Status.ThreadSafe
         }
         public bool TrySetFlag(TEMPState status, bool WaitUntilSet = false)
         {
-            // CFlag is read once before the loop, so if any bit changes later the compare-exchange
-            // keeps failing and a waiting caller retries forever.
+            // CFlag is reread on each try, so a concurrent change only causes a retry.
             int CFlag = _Flags;
             int Value = Convert.ToInt32(status);
             int TempResult = 0;
@@ -65,6 +64,7 @@ namespace Weldator.Core.Status.ThreadSafe
                 TempResult = Interlocked.CompareExchange(ref _StartSet, 1, 0);
                 if(TempResult == 0)
                 {
+                    CFlag = _Flags;
                     TempResult = Interlocked.CompareExchange(ref _Flags, (CFlag | Value), CFlag);
                     // Success needs both the exchange to match and the new value to still be
                     // present right after.
