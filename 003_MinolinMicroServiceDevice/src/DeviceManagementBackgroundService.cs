@@ -231,10 +231,9 @@ namespace Minolin.MicroService.Device
         {
             if (DeviceManager != null)
             {
-                // Null devices map to ID 0 and an empty name; ToDictionary throws if two devices
-                // share an ID.
-                var DeviceNames = DeviceManager.Devices?.ToDictionary(n => n?.ID ?? 0, n => n?.Name ?? "") ?? new Dictionary<uint, string>();
-                foreach (var DeviceModel in DeviceManager.Devices)
+                // Null devices are left out, and of two devices that share an ID the first names it.
+                var DeviceNames = DeviceManager.Devices?.Where(n => n != null).GroupBy(n => n.ID).ToDictionary(n => n.Key, n => n.First().Name ?? "") ?? new Dictionary<uint, string>();
+                foreach (var DeviceModel in DeviceManager.Devices ?? [])
                 {
                     if (DeviceModel != null)
                     {

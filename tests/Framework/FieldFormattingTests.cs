@@ -111,5 +111,11 @@ public class FieldFormattingTests
         Assert.Equal("[00042]", new DatabaseTransferFieldModel { FieldName = AttendanceLogField.PersonelCode, DestinationFieldType = SqlDbType.VarChar, FixedLength = 5, FillingChar = "0", LeftAdditive = "[", RightAdditive = "]" }.ConvertValue(Punch, names));
         Assert.Equal("Front gate", new DatabaseTransferFieldModel { FieldName = AttendanceLogField.DeviceName, DestinationFieldType = SqlDbType.NChar }.ConvertValue(Punch, names));
         Assert.Equal(DBNull.Value, new DatabaseTransferFieldModel { FieldName = AttendanceLogField.Image, DestinationFieldType = SqlDbType.VarBinary }.ConvertValue(Punch, names));
+        Assert.Equal(new byte[] { 1, 2 }, new DatabaseTransferFieldModel { FieldName = AttendanceLogField.Image, DestinationFieldType = SqlDbType.VarBinary }.ConvertValue(new AttendanceLog { Image = [1, 2] }, names));
+        Assert.Equal(3, new DatabaseTransferFieldModel { FieldName = AttendanceLogField.DeviceID, DestinationFieldType = SqlDbType.Int, Formatting = "000" }.ConvertValue(Punch, names));
+
+        // The default transfer's Date and Time columns of an afternoon punch.
+        var transfer = new DatabaseTransferModel(true).Fields;
+        Assert.Equal((260321, 140509), (transfer[1].ConvertValue(Punch, names), transfer[2].ConvertValue(Punch, names)));
     }
 }

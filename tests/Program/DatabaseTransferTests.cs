@@ -40,7 +40,7 @@ public class DatabaseTransferTests : IDisposable
     [Fact]
     public async Task Databases_tables_and_columns_list_what_the_server_holds()
     {
-        prvSqlServer.RunScript("Payroll", "CREATE TABLE Staff (ID integer PRIMARY KEY, Name nvarchar(40));");
+        prvSqlServer.RunScript("Payroll", "CREATE TABLE Staff (ID integer PRIMARY KEY, Name nvarchar(40), Version rowversion);");
         var databases = (await prvProgram.Get($"databasetransfer/databases?{Login()}"))["databases"].AsArray();
         Assert.Equal(new[] { "dbDataCenter", "Payroll" }, databases.Select(n => (string)n));
         var tables = (await prvProgram.Get($"databasetransfer/tables?{Login()}&databaseName=Payroll"))["tables"].AsArray();
@@ -48,6 +48,9 @@ public class DatabaseTransferTests : IDisposable
         var columns = (await prvProgram.Get($"databasetransfer/columns?{Login()}&databaseName=dbDataCenter&tableName=dbo.tblInOutData"))["columns"].AsArray();
         Assert.Equal(new[] { ("CardID", 0, false), ("Date", 8, false), ("Time", 8, false), ("InOutType", 20, true), ("DeviceName", 12, true) },
             columns.Select(n => ((string)n["destinationField"], (int)n["destinationFieldType"], (bool)n["isNullable"])));
+        // A column type with no SqlDbType member is listed without a type.
+        columns = (await prvProgram.Get($"databasetransfer/columns?{Login()}&databaseName=Payroll&tableName=dbo.Staff"))["columns"].AsArray();
+        Assert.Equal(new[] { ("ID", 0), ("Name", 12), ("Version", -1) }, columns.Select(n => ((string)n["destinationField"], (int?)n["destinationFieldType"] ?? -1)));
         await prvProgram.Get($"databasetransfer/tables?{Login("wrong")}&databaseName=Payroll", HttpStatusCode.UnprocessableEntity);
     }
 

@@ -352,7 +352,7 @@ namespace Minolin.MicroService.Device.Controllers
                 while (reader.Read())
                 {
 
-                    columns.Add(new DatabaseTransferFieldModel() { DestinationField = reader.GetString(0), DestinationFieldType = Enum.Parse<SqlDbType>(reader.GetString(1), true), IsNullable = reader.GetBoolean(2) });
+                    columns.Add(new DatabaseTransferFieldModel() { DestinationField = reader.GetString(0), DestinationFieldType = Enum.TryParse<SqlDbType>(reader.GetString(1), true, out var type) ? type : null, IsNullable = reader.GetBoolean(2) });
                 }
                 reader.Close();
             }

@@ -75,6 +75,8 @@ public class DeviceBase<T>(DeviceManagementBackgroundService service)
                 if (dv != null)
                 {
                     DBResult<int> adResult = await DeviceManagementBackgroundService.Storage.AddDeviceAsync(dv);
+                    if (adResult.Result != DataManagement.DataBase.Model.DBOperationResult.Successfull)
+                        return Results.UnprocessableEntity(messages);
                     // The id produced by storage is written back to the model before it goes to
                     // the live manager, so the in-memory copy and the stored row share one id.
                     device.ID = (uint)adResult.Output;

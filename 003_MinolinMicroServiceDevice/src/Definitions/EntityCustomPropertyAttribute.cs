@@ -166,8 +166,8 @@ namespace Minolin.MicroService.Device.Definitions
 				return true;
 			}
 			// With no Min, Max or RegexString set, the value is not parsed against its DataType at
-			// all.
-			if (Min == null && Max == null && RegexString == null)
+			// all, unless the property is mandatory.
+			if (Min == null && Max == null && RegexString == null && !IsMandatory)
 			{
 				return true;
 			}
@@ -274,17 +274,17 @@ namespace Minolin.MicroService.Device.Definitions
 					}
 				case DataType.Date:
 					{
-						// Accepts year/month/day without zero padding, e.g. "2024/3/7". Min and
-						// Max must use the same format.
-						if (!DateTime.TryParseExact(value, "y/M/d", EnCulture, DateTimeStyles.AssumeLocal, out var valueDt))
+						// Accepts a four-digit year and month/day without zero padding, e.g.
+						// "2024/3/7". Min and Max must use the same format.
+						if (!DateTime.TryParseExact(value, "yyyy/M/d", EnCulture, DateTimeStyles.AssumeLocal, out var valueDt))
 						{
 							messages.Add((String.Format(Properties.Resources.Error_ValueNotValid, value, Name), null));
 							hasErrors = false;
 						}
 						else
 						{
-							DateTime? min = Min == null ? null : DateTime.ParseExact(Min, "y/M/d", EnCulture);
-							DateTime? max = Max == null ? null : DateTime.ParseExact(Max, "y/M/d", EnCulture);
+							DateTime? min = Min == null ? null : DateTime.ParseExact(Min, "yyyy/M/d", EnCulture);
+							DateTime? max = Max == null ? null : DateTime.ParseExact(Max, "yyyy/M/d", EnCulture);
 							if (min != null && min > valueDt)
 							{
 								messages.Add((String.Format(Properties.Resources.Error_ValueGreaterThan, value, Name, Min), null));
@@ -369,7 +369,7 @@ namespace Minolin.MicroService.Device.Definitions
 					var values = Enum.GetValues(prvEnumType);
 					result = new List<(byte, string)>();
 					for (int i = 0; i < names.Length; i++)
-						result.Add(((byte)values.GetValue(i)!, prvStringLocalizer?[prvEnumType.Name + "_" + names[i]] ?? names[i]));
+						result.Add((Convert.ToByte(values.GetValue(i)!), prvStringLocalizer?[prvEnumType.Name + "_" + names[i]] ?? names[i]));
 				}
 				else
 				{

@@ -356,7 +356,7 @@ public class EntityModelJsonConverter<T> : JsonConverter<T> where T : EntityMode
                     // first; when it is an array element, currentName2 is null.
                     if (depth > 0 && currentName2 != null)
                     {
-                        currentvalue.Append(currentName2).Append(':');
+                        currentvalue.Append(JsonSerializer.Serialize(currentName2)).Append(':');
                     }
 
                     depth++;
@@ -407,7 +407,7 @@ public class EntityModelJsonConverter<T> : JsonConverter<T> where T : EntityMode
                 case JsonTokenType.StartArray:
                     if (depth > 0 && currentName2 != null)
                     {
-                        currentvalue.Append(currentName2).Append(':');
+                        currentvalue.Append(JsonSerializer.Serialize(currentName2)).Append(':');
                     }
 
                     depth++;
@@ -466,7 +466,7 @@ public class EntityModelJsonConverter<T> : JsonConverter<T> where T : EntityMode
                 case JsonTokenType.Null:
                     var vvv = reader.TokenType switch
                     {
-                        JsonTokenType.String => "\"" + reader.GetString() + "\"",
+                        JsonTokenType.String => JsonSerializer.Serialize(reader.GetString()),
                         JsonTokenType.Number => System.Text.Encoding.UTF8.GetString(reader.ValueSpan),
                         JsonTokenType.True or JsonTokenType.False => JsonSerializer.Serialize(reader.GetBoolean()),
                         _ => null,
@@ -482,12 +482,12 @@ public class EntityModelJsonConverter<T> : JsonConverter<T> where T : EntityMode
                     }
                     else
                     {
-                        // Array elements have no name. An object member uses currentName2, which
-                        // is also left unquoted here.
+                        // Array elements have no name. An object member uses currentName2, quoted.
+                        // A separator follows, as after a nested value.
                         if (currentName2 == null)
-                            currentvalue.Append(vvv);
+                            currentvalue.Append(vvv).Append(',');
                         else
-                            currentvalue.Append(currentName2).Append(':').Append(vvv);
+                            currentvalue.Append(JsonSerializer.Serialize(currentName2)).Append(':').Append(vvv).Append(',');
                     }
 
                     break;

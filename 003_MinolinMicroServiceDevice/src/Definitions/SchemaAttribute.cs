@@ -62,9 +62,9 @@ namespace Minolin.MicroService.Device.Definitions
 					{
 						Name = property.Name,
 					};
-					// Only value-type properties are marked as data entries. Every other property
-					// gets IsDataEntry false and no mapped DataType.
-					if (property.PropertyType.IsValueType)
+					// Value-type, string and byte array properties are marked as data entries. Every
+					// other property gets IsDataEntry false and no mapped DataType.
+					if (property.PropertyType.IsValueType || property.PropertyType == typeof(string) || property.PropertyType == typeof(byte[]))
 					{
 						entry.IsDataEntry = true;
 						if (property.PropertyType.IsPrimitive)

@@ -341,7 +341,7 @@ public record DatabaseTransferFieldModel: IFormatInfoProvider
             case SqlDbType.BigInt:
                 return TypeCode.Int64;
             case SqlDbType.Binary:
-                return TypeCode.Byte;
+                return TypeCode.Object;
             case SqlDbType.Bit:
                 return TypeCode.Boolean;
             case SqlDbType.Char:
@@ -381,7 +381,7 @@ public record DatabaseTransferFieldModel: IFormatInfoProvider
             case SqlDbType.TinyInt:
                 return TypeCode.Byte;
             case SqlDbType.VarBinary:
-                return TypeCode.Byte;
+                return TypeCode.Object;
             case SqlDbType.VarChar:
                 return TypeCode.String;
             case SqlDbType.Variant:
@@ -421,7 +421,7 @@ public record DatabaseTransferFieldModel: IFormatInfoProvider
         {
             case AttendanceLogField.DeviceID:
                 temp = model.DeviceID;
-                convertedType = TypeCode.Int32;
+                convertedType = TypeCode.UInt32;
                 break;
             case AttendanceLogField.DeviceName:
                 // An unknown device gives an empty string, not null, so it never turns into

@@ -40,7 +40,7 @@ namespace Minolin.MicroService.Device.Models
 						DestinationFieldType = SqlDbType.Int,
 						IsUnique = true,
 						FieldName = AttendanceLogField.Date,
-						Formatting = "{en}yymmdd"
+						Formatting = "{en}yyMMdd"
 					},
 					new DatabaseTransferFieldModel
 					{
@@ -48,7 +48,7 @@ namespace Minolin.MicroService.Device.Models
 						DestinationFieldType = SqlDbType.Int,
 						IsUnique = true,
 						FieldName = AttendanceLogField.Date,
-						Formatting = "hmmss"
+						Formatting = "HHmmss"
 					},
 					new DatabaseTransferFieldModel
 					{
