@@ -257,9 +257,12 @@ namespace Minolin.MicroService.Device
                                     {
                                         Connection.Open();
                                     }
-                                    catch
+                                    catch (Exception exp)
                                     {
-
+                                        // Nothing can be written without the connection; the
+                                        // failure goes to the error log.
+                                        _Logger.Error.AddLog(nameof(TimerHandler), string.Format(Properties.Resources.Error_DatabaseError, exp.Message), exp, null);
+                                        continue;
                                     }
 
                                     int Ok = 0, BadOk = 0, Count = 0;

@@ -1,7 +1,9 @@
 using System.Data;
 using Microsoft.AspNetCore.Http;
 using Minolin.MicroService.Device.Definitions;
+using Minolin.MicroService.Device.Controllers;
 using Minolin.MicroService.Device.Models;
+using Minolin.MicroService.Device.Properties;
 using Minolin.MicroService.Device.Timmy.Server.Definitions;
 using Xunit;
 
@@ -32,7 +34,7 @@ public class FieldFormattingTests
         var second = new AttendanceLog { PersonnelCode = 7, Date = new DateTime(2026, 12, 1, 8, 0, 0), LogType = AttendanceLogType.Exit };
         var (result, text) = Write(new FileExportModel(true), Punch, second);
         Assert.Null(result);
-        Assert.Equal("\"0000000042\",\"02:05:09\",\"1405/01/01\",\"226\",\"08\",\"000\"" + Environment.NewLine
+        Assert.Equal("\"0000000042\",\"14:05:09\",\"1405/01/01\",\"226\",\"08\",\"000\"" + Environment.NewLine
             + "\"0000000007\",\"08:00:00\",\"1405/09/10\",\"235\",\"08\",\"000\"", text);
     }
 
@@ -61,6 +63,19 @@ public class FieldFormattingTests
         Assert.Equal("P-42____|Front gate|C|01|1405/01/01|2026-03-21 14:05|845.15|50709|X;|003", text);
     }
 
+    private class Layouts() : FileExportBase(null);
+
+    [Fact]
+    public void The_offered_date_formats_write_the_month_and_the_12_hour_marker()
+    {
+        var offered = new Layouts().GetExportFieldNames().Single(n => n.Name == "Date").FormattingItems;
+        var layout = new FileExportModel { FieldSeparator = "|", Fields = offered.Select(n => new ExportFieldModel { FieldName = AttendanceLogField.Date, Formatting = n.Formatting }).ToList() };
+        var values = Write(layout, Punch).Item2.Split('|');
+        // A 12-hour time ends with its culture's afternoon marker, not with the minutes or seconds.
+        Assert.All(offered.Zip(values).Where(n => n.First.Formatting.Contains("hh")), n => Assert.False(char.IsDigit(n.Second[^1]), n.Second));
+        Assert.Equal("03/21", values[offered.FindIndex(n => n.Description == Resources.Gregorian + " - " + Resources.Month_Day)]);
+    }
+
     [Fact]
     public void A_format_that_fails_stops_the_export_with_422()
     {
@@ -86,6 +101,8 @@ public class FieldFormattingTests
         Assert.Equal("1405/01/01", Convert(new DatabaseTransferFieldModel { FieldName = AttendanceLogField.Date, DestinationFieldType = SqlDbType.NVarChar, Formatting = "{J}yyyy/MM/dd" }, out _));
         Assert.Equal("Front gate", Convert(new DatabaseTransferFieldModel { FieldName = AttendanceLogField.DeviceName, DestinationFieldType = SqlDbType.VarChar }, out _));
         Assert.Equal(12.5m, Convert(new DatabaseTransferFieldModel { DestinationFieldType = SqlDbType.Decimal, Formatting = "12.5" }, out _));
+        Assert.Equal(12.345678901d, Convert(new DatabaseTransferFieldModel { DestinationFieldType = SqlDbType.Float, Formatting = "12.345678901" }, out _));
+        Assert.Equal(1.5f, Convert(new DatabaseTransferFieldModel { DestinationFieldType = SqlDbType.Real, Formatting = "1.5" }, out _));
 
         // Nulls: a nullable column takes IfNull or DBNull; a non-nullable one is reported.
         Assert.Equal("none", Convert(new DatabaseTransferFieldModel { FieldName = AttendanceLogField.Custom, DestinationFieldType = SqlDbType.VarChar, IsNullable = true, IfNull = "none" }, out _));
@@ -110,6 +127,7 @@ public class FieldFormattingTests
         Assert.Equal("1405/01/01", new DatabaseTransferFieldModel { FieldName = AttendanceLogField.Date, DestinationFieldType = SqlDbType.NVarChar, Formatting = "{J}yyyy/MM/dd" }.ConvertValue(Punch, names));
         Assert.Equal("[00042]", new DatabaseTransferFieldModel { FieldName = AttendanceLogField.PersonelCode, DestinationFieldType = SqlDbType.VarChar, FixedLength = 5, FillingChar = "0", LeftAdditive = "[", RightAdditive = "]" }.ConvertValue(Punch, names));
         Assert.Equal("Front gate", new DatabaseTransferFieldModel { FieldName = AttendanceLogField.DeviceName, DestinationFieldType = SqlDbType.NChar }.ConvertValue(Punch, names));
+        Assert.Equal("Front gate", new DatabaseTransferFieldModel { FieldName = AttendanceLogField.DeviceName, DestinationFieldType = SqlDbType.Char }.ConvertValue(Punch, names));
         Assert.Equal(DBNull.Value, new DatabaseTransferFieldModel { FieldName = AttendanceLogField.Image, DestinationFieldType = SqlDbType.VarBinary }.ConvertValue(Punch, names));
         Assert.Equal(new byte[] { 1, 2 }, new DatabaseTransferFieldModel { FieldName = AttendanceLogField.Image, DestinationFieldType = SqlDbType.VarBinary }.ConvertValue(new AttendanceLog { Image = [1, 2] }, names));
         Assert.Equal(3, new DatabaseTransferFieldModel { FieldName = AttendanceLogField.DeviceID, DestinationFieldType = SqlDbType.Int, Formatting = "000" }.ConvertValue(Punch, names));

@@ -96,8 +96,10 @@ public class SchemaTests
     public void Entity_json_keeps_nested_values_as_valid_json()
     {
         var options = new System.Text.Json.JsonSerializerOptions { Converters = { new EntityModelJsonConverter<Attendee>() } };
-        var attendee = System.Text.Json.JsonSerializer.Deserialize<Attendee>("{\"Nickname\":\"say \\\"hi\\\"\",\"Extra\":{\"a\":1,\"b\":\"x\",\"c\":[true,2]}}", options);
+        var attendee = System.Text.Json.JsonSerializer.Deserialize<Attendee>("{\"Nickname\":\"say \\\"hi\\\"\",\"Extra\":{\"a\":1,\"b\":\"x\",\"c\":[true,2,{\"x\":1},3,null]}}", options);
         Assert.Equal("say \"hi\"", attendee.GetValue<string>("Nickname"));
-        Assert.Equal("{\"a\":1,\"b\":\"x\",\"c\":[true,2]}", attendee["Extra"]);
+        Assert.Equal("{\"a\":1,\"b\":\"x\",\"c\":[true,2,{\"x\":1},3,null]}", attendee["Extra"]);
+        Assert.Null(System.Text.Json.JsonSerializer.Deserialize<Attendee>("null", options));
+        Assert.Equal("null", System.Text.Json.JsonSerializer.Serialize<Attendee>(null, options));
     }
 }

@@ -1,5 +1,6 @@
 using System.Net;
 using Microsoft.Data.Sqlite;
+using Minolin.MicroService.Device;
 using Minolin.MicroService.Device.Controllers;
 using SqlServerStandIn;
 using TerminalStandIn;
@@ -95,6 +96,16 @@ public class DatabaseTransferTests : IDisposable
         var rows = new List<(long, long, long, long, string)>();
         while (reader.Read()) rows.Add((reader.GetInt64(0), reader.GetInt64(1), reader.GetInt64(2), reader.GetInt64(3), reader.GetString(4)));
         Assert.Equal(new[] { (42L, 20260321L, 80509L, 235L, "Transfer gate"), (43L, 20260321L, 173000L, 236L, "Transfer gate") }, rows);
+
+        // A transfer whose database can't be opened is reported in the service's error log.
+        await prvProgram.Send(HttpMethod.Put, "databasetransfer", new { id = transfer, name = "Stand-in", serverName = prvServer, userName = "sa", password = "wrong", databaseName = "dbDataCenter", tableName = "dbo.tblInOutData" });
+        terminal.AddLog(44, 3, 1);
+        DateTime start = DateTime.Now.AddSeconds(-1);
+        ProgramFixture.Service.Running.TimerHandler(null);
+        bool reported = false;
+        for (int i = 0; i < 50 && !reported; i++, await Task.Delay(100))
+            reported = new global::Weldator.Core.LoggerReader("DeviceLog", null).Search(true, nameof(DeviceManagementBackgroundService.TimerHandler), start, null, "Login failed", true, null, null, null).Any();
+        Assert.True(reported);
 
         await prvProgram.Send(HttpMethod.Post, "setting", new[] { new { id = 6, name = "DefaultDatabaseTransfer", value = "1" } });
         await terminal.CloseAsync();

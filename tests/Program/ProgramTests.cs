@@ -100,7 +100,7 @@ public class ProgramTests(ProgramFixture program)
         var export = await program.Http.GetStringAsync($"attendancelog/export?deviceID={first}");
         var persian = new CultureInfo("fa");
         Assert.Equal($"\"0000000042\",\"08:00:00\",\"{new DateTime(2021, 1, 10).ToString("yyyy/MM/dd", persian)}\",\"226\",\"08\",\"000\"" + Environment.NewLine
-            + $"\"0000000043\",\"05:30:00\",\"{new DateTime(2021, 2, 10).ToString("yyyy/MM/dd", persian)}\",\"235\",\"08\",\"000\"", export);
+            + $"\"0000000043\",\"17:30:00\",\"{new DateTime(2021, 2, 10).ToString("yyyy/MM/dd", persian)}\",\"235\",\"08\",\"000\"", export);
         await one.CloseAsync();
         await two.CloseAsync();
     }

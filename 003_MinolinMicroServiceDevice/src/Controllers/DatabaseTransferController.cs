@@ -273,7 +273,7 @@ namespace Minolin.MicroService.Device.Controllers
                 }
                 if (_Default.ID == databaseTransfer.ID)
                 {
-                    _Default = databaseTransfer;
+                    LoadDefault();
                 }
             }
             return Results.Ok();

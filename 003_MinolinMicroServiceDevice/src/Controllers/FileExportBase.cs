@@ -203,8 +203,8 @@ namespace Minolin.MicroService.Device.Controllers
                         new FormattingItem() { Formatting = "{G}yyyy/MM/dd", Description =  Resources.Gregorian + " - " + Resources.Year_Month_Day },
                         new FormattingItem() { Formatting = "{J}yyyy/MM", Description = Resources.Jalali + " - " + Resources.Year_Month },
                         new FormattingItem() { Formatting = "{G}yyyy/MM", Description =  Resources.Gregorian + " - " + Resources.Year_Month },
-                        new FormattingItem() { Formatting = "{j}mm/dd", Description = Resources.Jalali + " - " + Resources.Month_Day },
-                        new FormattingItem() { Formatting = "{G}mm/dd", Description = Resources.Gregorian + " - " + Resources.Month_Day },
+                        new FormattingItem() { Formatting = "{j}MM/dd", Description = Resources.Jalali + " - " + Resources.Month_Day },
+                        new FormattingItem() { Formatting = "{G}MM/dd", Description = Resources.Gregorian + " - " + Resources.Month_Day },
                         new FormattingItem() { Formatting = "{j}yyyy", Description = Resources.Jalali + " - " + Resources.Year },
                         new FormattingItem() { Formatting = "{G}yyyy", Description =  Resources.Gregorian + " - " + Resources.Year },
                         new FormattingItem() { Formatting = "{j}MM", Description = Resources.Jalali + " - " + Resources.Month },
@@ -217,7 +217,7 @@ namespace Minolin.MicroService.Device.Controllers
                         new FormattingItem() { Formatting = @"HH\:mm\:ss", Description = Resources.Hour_24_And_Minute_Second },
                         new FormattingItem() { Formatting = @"hh\:mm\:ss tt", Description =  Resources.Hour_12_And_Minute_Second_AM_PM },
                         new FormattingItem() { Formatting = @"HH\:mm", Description = Resources.Hour_24_And_Minute },
-                        new FormattingItem() { Formatting = @"hh\:mm", Description =  Resources.Hour_12_And_Minute_AM_PM },
+                        new FormattingItem() { Formatting = @"hh\:mm tt", Description =  Resources.Hour_12_And_Minute_AM_PM },
                         new FormattingItem() { Formatting = "HH", Description = Resources.Hour_24 },
                         new FormattingItem() { Formatting = "hh tt", Description =  Resources.Hour_12_AM_PM },
                         new FormattingItem() { Formatting = "mm", Description = Resources.Minute },
@@ -408,7 +408,8 @@ namespace Minolin.MicroService.Device.Controllers
                                     result = await DeviceManagementBackgroundService.Storage.AddFileExportFieldAsync(field);
                                     // A new field's ID is taken from the insert result so that its
                                     // conversions below point at the new row. If the insert fails,
-                                    // that output still becomes the ID the conversions use.
+                                    // no conversions are written for it.
+                                    if (result?.Result != 0) continue;
                                     if (field.ID == 0)
                                     {
                                         field.ID = result.Output;
@@ -454,13 +455,11 @@ namespace Minolin.MicroService.Device.Controllers
                         }
                     }
                 }
-                // Compared against the caller's ID, not the stored one, so a newly added layout
-                // (sent with no ID) never replaces the default here. When it matches, the request
-                // object itself becomes the default, including any fields left null in the
-                // request.
+                // Compared against the caller's ID, not the stored one. When it matches, the default
+                // is read again from storage, as saved.
                 if (_Default.ID == fileExport.ID)
                 {
-                    _Default = fileExport;
+                    LoadDefault();
                 }
             }
             return Results.Ok(null);

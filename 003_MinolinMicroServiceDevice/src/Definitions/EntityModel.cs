@@ -328,13 +328,17 @@ public static class EntityModelExtension
 public class EntityModelJsonConverter<T> : JsonConverter<T> where T : EntityModel, new()
 {
     /// <summary>
-    /// With HandleNull, Read also receives a JSON null token. That token is not StartObject, so
-    /// Read throws instead of returning null.
+    /// With HandleNull, Read also receives a JSON null token, read as a null entity, and Write a
+    /// null entity, written as null.
     /// </summary>
     public override bool HandleNull => true;
 
     public override T Read(ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options)
     {
+        if (reader.TokenType == JsonTokenType.Null)
+        {
+            return null;
+        }
         if (reader.TokenType != JsonTokenType.StartObject)
         {
             throw new JsonException();
@@ -397,8 +401,9 @@ public class EntityModelJsonConverter<T> : JsonConverter<T> where T : EntityMode
                     else
                     {
                         // Still inside a nested value, so a separator follows, ready for a
-                        // possible next sibling.
+                        // possible next sibling, which has its own name if any.
                         currentvalue.Append(',');
+                        currentName2 = null;
                     }
 
                     #endregion;
@@ -439,6 +444,7 @@ public class EntityModelJsonConverter<T> : JsonConverter<T> where T : EntityMode
                     else
                     {
                         currentvalue.Append(',');
+                        currentName2 = null;
                     }
 
                     #endregion;
@@ -485,9 +491,9 @@ public class EntityModelJsonConverter<T> : JsonConverter<T> where T : EntityMode
                         // Array elements have no name. An object member uses currentName2, quoted.
                         // A separator follows, as after a nested value.
                         if (currentName2 == null)
-                            currentvalue.Append(vvv).Append(',');
+                            currentvalue.Append(vvv ?? "null").Append(',');
                         else
-                            currentvalue.Append(JsonSerializer.Serialize(currentName2)).Append(':').Append(vvv).Append(',');
+                            currentvalue.Append(JsonSerializer.Serialize(currentName2)).Append(':').Append(vvv ?? "null").Append(',');
                     }
 
                     break;
@@ -505,6 +511,11 @@ public class EntityModelJsonConverter<T> : JsonConverter<T> where T : EntityMode
     /// </summary>
     public override void Write(Utf8JsonWriter writer, T value, JsonSerializerOptions options)
     {
+        if (value == null)
+        {
+            writer.WriteNullValue();
+            return;
+        }
         writer.WriteStartObject();
         foreach (var item in value)
         {

@@ -67,7 +67,7 @@ namespace Minolin.MicroService.Device.Definitions
 					if (property.PropertyType.IsValueType || property.PropertyType == typeof(string) || property.PropertyType == typeof(byte[]))
 					{
 						entry.IsDataEntry = true;
-						if (property.PropertyType.IsPrimitive)
+						if (property.PropertyType.IsPrimitive || property.PropertyType == typeof(Int128) || property.PropertyType == typeof(UInt128))
 						{
 							if (property.PropertyType == typeof(bool))
 							{

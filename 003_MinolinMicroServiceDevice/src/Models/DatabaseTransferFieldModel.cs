@@ -248,13 +248,13 @@ public record DatabaseTransferFieldModel: IFormatInfoProvider
 
                         break;
                     case SqlDbType.Float:
-                        value = float.TryParse(s, NumberStyles.Any, culture, out var fv);
+                        value = double.TryParse(s, NumberStyles.Any, culture, out var fv);
                         parsing = (bool)value;
                         value = fv;
 
                         break;
                     case SqlDbType.Real:
-                        value = double.TryParse(s, NumberStyles.Any, culture, out var dbv);
+                        value = float.TryParse(s, NumberStyles.Any, culture, out var dbv);
                         parsing = (bool)value;
                         value = dbv;
                         break;
@@ -345,7 +345,7 @@ public record DatabaseTransferFieldModel: IFormatInfoProvider
             case SqlDbType.Bit:
                 return TypeCode.Boolean;
             case SqlDbType.Char:
-                return TypeCode.Char;
+                return TypeCode.String;
             case SqlDbType.DateTime:
                 return TypeCode.DateTime;
             case SqlDbType.Decimal:

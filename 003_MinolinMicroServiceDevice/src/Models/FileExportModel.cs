@@ -25,7 +25,7 @@ public class FileExportModel
 			Fields = new()
 			{
 				new ExportFieldModel() { FieldName=AttendanceLogField.PersonelCode, FixedLength=10 , FillingChar="0", FillingDirection=FillingDirection.FromLeft, RightAdditive="\""  , LeftAdditive="\""},
-				new ExportFieldModel() { FieldName=AttendanceLogField.Date,Formatting=@"hh\:mm\:ss"  , RightAdditive="\""  , LeftAdditive="\""},
+				new ExportFieldModel() { FieldName=AttendanceLogField.Date,Formatting=@"HH\:mm\:ss"  , RightAdditive="\""  , LeftAdditive="\""},
 				new ExportFieldModel() { FieldName=AttendanceLogField.Date,Formatting=@"{fa}yyyy/MM/dd"  , RightAdditive="\""  , LeftAdditive="\""},
 				new ExportFieldModel() {
 					FieldName=AttendanceLogField.LogType, ConversionModel = new()
@@ -62,7 +62,9 @@ public class FileExportModel
 			Fields = Fields?.ToList(),
 			RecordSeparator = RecordSeparator,
 			FieldSeparator = FieldSeparator,
-			ID = ID
+			ID = ID,
+			IsEncrypted = IsEncrypted,
+			Name = Name
 		};
 		return t;
 	}
