@@ -99,8 +99,9 @@ public class Management<TypePlugIn>
         string filename = Path.Substring(Math.Max(IndexExtension, 0));
         IndexExtension = filename.LastIndexOf('.');
         // The index must be above 0, and the segment keeps its leading separator, so a name that
-        // only starts with a dot still has its dot past index 0 and is handled as a file.
-        if (IndexExtension > 0)
+        // only starts with a dot still has its dot past index 0 and is handled as a file; an
+        // existing folder is a folder, dot or not.
+        if (IndexExtension > 0 && !Directory.Exists(Path))
         {
             // File is a file name
             if (File.Exists(Path))
@@ -134,12 +135,20 @@ public class Management<TypePlugIn>
             // File is a directory
             if(Directory.Exists(Path))
             {
-                // Only the top folder is searched; a file that is not a loadable assembly makes
-                // LoadFrom throw and ends the whole load.
+                // Only the top folder is searched; a file that is not a .NET assembly, such as a
+                // native library, is skipped.
                 var dynamicLibraries = Directory.EnumerateFiles(Path, "*.dll");
                 foreach (var dynamicLibrary in dynamicLibraries)
                 {
-                    var assembly = Assembly.LoadFrom(dynamicLibrary);
+                    Assembly assembly;
+                    try
+                    {
+                        assembly = Assembly.LoadFrom(dynamicLibrary);
+                    }
+                    catch (BadImageFormatException)
+                    {
+                        continue;
+                    }
                     foreach (var type in assembly.DefinedTypes)
                     {
                         var plugIn = type.GetCustomAttribute<PlugInAttribute>();

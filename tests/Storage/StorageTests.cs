@@ -39,6 +39,15 @@ public class StorageTests
         Assert.Equal("SQLite", management[0]);
         Assert.StartsWith("Stores devices", management["SQLite"].Description);
         Assert.IsAssignableFrom<IStorageData>(management["SQLite"].Create());
+
+        // A folder whose name has a dot, holding a library that is not a .NET assembly too.
+        string folder = Path.Combine(Path.GetTempPath(), $"plugins-{Guid.NewGuid():N}.v2");
+        Directory.CreateDirectory(folder);
+        foreach (var file in Directory.GetFiles(management.Path)) File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+        File.WriteAllBytes(Path.Combine(folder, "aaa_native.dll"), [0x7F, 0x45, 0x4C, 0x46, 2, 1, 1, 0]);
+        var other = new Management<IStorageData> { Path = folder };
+        Assert.Equal((int)Error.Success, await other.Load());
+        Assert.Equal("SQLite", other[0]);
     }
 
     [Fact]
