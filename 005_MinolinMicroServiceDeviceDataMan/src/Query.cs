@@ -54,11 +54,11 @@ public class Query
                 break;
             }
         }
-        // Placeholders are written from the last section backwards. Each placeholder keeps the
-        // markers, since only the inner Value text is replaced.
+        // Placeholders are written from the last section backwards, each in place of its own
+        // section, so earlier positions still hold. Each placeholder keeps the markers.
         Ignores.Reverse();
         foreach (var item in Ignores)
-            query = query.Replace(item.Value, $"--{item.Start}--Value--{item.Length}--");
+            query = query.Remove(item.Start, item.Length).Insert(item.Start, $"{Ignore.IgnoreValue}--{item.Start}--Value--{item.Length}--{Ignore.IgnoreValue}");
         #endregion
 
         var Matchs = ParameterRegex.Matches(query);
@@ -74,10 +74,11 @@ public class Query
                 else if (item.Groups["length"].Value.ToLower() == "max")
                     IsMax = true;
             }
-            // The declared type name must parse as a SqliteType name, ignoring case, or Enum.Parse
-            // throws. TABLE(...) types always fail this parse.
+            // A declared type name that is a SqliteType name, ignoring case, gives that type; any
+            // other, such as int or a TABLE(...) type, gives Text. TypeName keeps the name as declared.
             Parameters.Add(new QueryParameter(item.Groups["Parameter"].Value,
-                (SqliteType)Enum.Parse(typeof(SqliteType), item.Groups["type"].Value, true), TempLength, IsMax));
+                Enum.TryParse<SqliteType>(item.Groups["type"].Value, true, out var type) ? type : SqliteType.Text, TempLength, IsMax)
+                { TypeName = item.Groups["type"].Value });
             // Replace removes every occurrence of the matched declaration text, not only this one.
             ParameterQuery = ParameterQuery.Replace(item.Value, "");
         }
@@ -125,9 +126,8 @@ public class Query
 
         public override int GetHashCode()
         {
-            // The hash code is per instance, so parameters that compare equal can hash differently
-            // in sets and dictionaries.
-            return base.GetHashCode();
+            // Built from what Equals compares, so equal parameters hash alike.
+            return HashCode.Combine(Name.ToLower(), Type);
         }
 
         public static bool operator ==(QueryParameter? parameterOne, QueryParameter? parameterTwo)

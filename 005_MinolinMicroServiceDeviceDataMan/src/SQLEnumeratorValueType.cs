@@ -22,8 +22,7 @@ public class SQLEnumeratorValueType<T> : IEnumerator<T> where T : struct
     }
 
     /// <summary>
-    /// A database null in column 0 reaches Convert.ChangeType as DBNull, so null values are not
-    /// mapped to a default T.
+    /// A database null in column 0 gives the default T.
     /// </summary>
     public T Current => (T)ChangeType(prvReader.GetValue(0), prvTType);
 
@@ -63,6 +62,7 @@ public class SQLEnumeratorValueType<T> : IEnumerator<T> where T : struct
     /// </summary>
     private object ChangeType(object value, Type type)
     {
+        if (value is DBNull) return default(T);
         if (type.IsGenericType && type.GetGenericTypeDefinition().IsAssignableFrom(typeof(Nullable<>)))
         {
             type = type.GetGenericArguments().First();

@@ -242,7 +242,9 @@ namespace Minolin.MicroService.Device.DataManagement.SqlLite
                         prvQueueReader = new();
                     }
                     // Readers handed out as lazy results are kept in a queue so that a later
-                    // failing command can close any still open on this connection.
+                    // failing command can close any still open on this connection; those already
+                    // closed at its head are dropped.
+                    while (prvQueueReader.TryPeek(out var old) && old.IsClosed) prvQueueReader.TryDequeue(out _);
                     prvQueueReader.Enqueue(reader);
 
                     return new DBResult<IEnumerable<T>>() { Output = new SQLEnumerable<T>(reader) };
@@ -256,8 +258,8 @@ namespace Minolin.MicroService.Device.DataManagement.SqlLite
             catch
             {
                 // On any failure, every queued reader that is still open is closed, the
-                // transaction is rolled back and dropped, and 0x10001 is returned. Readers are
-                // never removed from the queue, so closed ones stay in it.
+                // transaction is rolled back and dropped, and 0x10001 is returned. Closed readers
+                // leave the queue when the next list is read.
                 if (prvQueueReader != null)
                 {
                     foreach (var r in prvQueueReader)
@@ -339,7 +341,7 @@ namespace Minolin.MicroService.Device.DataManagement.SqlLite
 
                     // SingleRow lets the provider stop after the first row. Any further rows are
                     // ignored.
-                    var reader = await command.ExecuteReaderAsync(CommandBehavior.SingleRow);
+                    using var reader = await command.ExecuteReaderAsync(CommandBehavior.SingleRow);
                     DBResult<T> Result = new DBResult<T>();
                     if (await reader.ReadAsync())
                     {
@@ -687,6 +689,7 @@ namespace Minolin.MicroService.Device.DataManagement.SqlLite
                         // must match Name character for character.
                         if (result.GetString(0) == Name)
                         {
+                            m_dbConnection.Close();
                             return 0;
                         }
                     }
@@ -694,8 +697,7 @@ namespace Minolin.MicroService.Device.DataManagement.SqlLite
             }
             catch
             {
-                // The connection is closed only if Open succeeded. On the early-return paths it is
-                // left to the garbage collector.
+                // The connection is closed only if Open succeeded.
                 if (withOpen) m_dbConnection.Close();
                 return 2;
             }

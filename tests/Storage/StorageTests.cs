@@ -51,6 +51,17 @@ public class StorageTests
     }
 
     [Fact]
+    public async Task A_script_declaring_any_type_with_an_ignored_section_gives_its_command_whole()
+    {
+        var management = new Management<IStorageData>();
+        await management.Load();
+        var queryType = management["SQLite"].PlugInType.Assembly.GetType("Minolin.MicroService.Device.DataManagement.SqlLite.Query");
+        dynamic query = Activator.CreateInstance(queryType, "DECLARE @Code int;\nSELECT 'a;' AS A, --IGNORE--'a;'--IGNORE-- AS B WHERE Code = @Code");
+        Assert.Equal("SELECT 'a;' AS A, 'a;' AS B WHERE Code = @Code", (string)query.Command);
+        Assert.Equal("int", (string)query.Parameters[0].TypeName);
+    }
+
+    [Fact]
     public async Task Devices_add_get_edit_and_delete()
     {
         var storage = CreateStorage();
