@@ -168,7 +168,7 @@ namespace Minolin.Core.SDK.Welnebex
         /// <summary>
         /// False means the queue was empty, which after completion marks the end of the stream.
         /// </summary>
-        bool IAwaiterCollection<T>.GetResult() => prvQueue.TryDequeue(out prvLastValue) || (prvException != null ? throw prvException : false);
+        bool IAwaiterCollection<T>.GetResult() => prvQueue.TryDequeue(out prvLastValue) || EndOfStream();
         
         IEnumerator<T> IEnumerable<T>.GetEnumerator()
         {
@@ -201,13 +201,17 @@ namespace Minolin.Core.SDK.Welnebex
                     // Reset right after waking so the next wait blocks again; a Set that arrives
                     // between Wait and Reset is lost, and the loop then checks the queue again.
                     prvResetEvent.Reset();
-                    if (!prvIsRunning && prvQueue.IsEmpty) return prvException != null ? throw prvException : false;
+                    if (!prvIsRunning && prvQueue.IsEmpty) return EndOfStream();
                     if (prvQueue.TryDequeue(out prvLastValue)) return true;
                 }
             } while (prvIsRunning);
             // Reached only after completion, when the loop has exited.
-            return prvQueue.TryDequeue(out prvLastValue) || (prvException != null ? throw prvException : false);
+            return prvQueue.TryDequeue(out prvLastValue) || EndOfStream();
         }
+        /// <summary>
+        /// The end of the stream: false, or the producer's exception when one was set.
+        /// </summary>
+        private bool EndOfStream() => prvException != null ? throw prvException : false;
         void IEnumerator.Reset()
         {
             throw new NotSupportedException();

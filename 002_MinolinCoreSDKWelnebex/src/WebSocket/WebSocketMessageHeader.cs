@@ -351,18 +351,13 @@ namespace Minolin.Core.SDK.Welnebex.WebSocket
             {
                 temp._HeaderLength = (byte)(temp.IsMask ? 6 : 2);
             }
-            if (size < temp._HeaderLength) // Need More Bytes
+            if (header.Length < temp._HeaderLength || size < temp._HeaderLength) // Need More Bytes
             {
                 return false;
             }
 
             if (temp.IsMask)
             {
-                if (header.Length < temp._HeaderLength || size < temp._HeaderLength) // Need More Bytes
-                {
-                    return false;
-                }
-
                 temp._Mask = new Byte[4];
                 Array.Copy(header, temp._HeaderLength - 4, temp._Mask, 0, 4);
             }
