@@ -83,6 +83,7 @@ namespace Weldator.Core
         {
             // One 64 KB read buffer is reused for every chunk of every file.
             byte[] buffer = new byte[1024 * 64];
+            char[] chars = new char[System.Text.Encoding.UTF8.GetMaxCharCount(buffer.Length)];
             int readByte = 1024 * 64;
             String logs = string.Empty;
             // Tag names and field values are collected into buffers that double when full.
@@ -110,6 +111,7 @@ namespace Weldator.Core
             {
                 using (FileStream Reader = new FileStream(this.m_Directory + File, FileMode.Open, FileAccess.Read))
                 {
+                    System.Text.Decoder decoder = System.Text.Encoding.UTF8.GetDecoder();
                     do
                     {
                         count++;
@@ -121,9 +123,9 @@ namespace Weldator.Core
                             readByte = (int)(Reader.Length - Reader.Position);
                         }
                         readByte = Reader.Read(buffer, 0, readByte);
-                        // Decodes each chunk separately. A multi-byte UTF-8 character split across
-                        // two chunks decodes as replacement characters on both sides.
-                        logs += System.Text.Encoding.UTF8.GetString(buffer, 0, readByte);
+                        // The file's decoder keeps the first bytes of a multi-byte UTF-8 character
+                        // split across two chunks until the rest arrive with the next chunk.
+                        logs += new string(chars, 0, decoder.GetChars(buffer, 0, readByte, chars, 0));
                         // From here readByte holds the number of characters to scan, not the
                         // number of bytes read.
                         readByte = logs.Length;

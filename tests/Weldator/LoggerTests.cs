@@ -66,7 +66,8 @@ public class LoggerTests
     {
         string folder = "logs-" + Guid.NewGuid().ToString("N");
         Directory.CreateDirectory(Path.Combine(AppContext.BaseDirectory, folder));
-        string longText = new string('x', 150_000);
+        // Three UTF-8 bytes a character, so some of the reader's 64 KB chunks end inside one.
+        string longText = new string('€', 150_000);
         var inner = new ArgumentException("middle", new FormatException("root"));
         using (var logger = new Logger("app", folder, information: true, error: false, detail: true))
         {
