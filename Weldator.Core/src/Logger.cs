@@ -231,30 +231,30 @@ namespace Weldator.Core {
         /// </summary>
         private void ThreadFunctionWriteToFileFromQueue() {
             String strLog;
-            StreamWriter streamWirter = default;
+            StreamWriter streamWriter = default;
             SpinWait wait = default;
-            Boolean e = false;
+            Boolean failed = false;
             do {
-                if (streamWirter == default(StreamWriter)) {
+                if (streamWriter == default(StreamWriter)) {
                     // i is reset on every pass, so the retry count never reaches zero and an
                     // IOException alone never disables logging.
                     Int32 i = 3;
                     try {
-                        streamWirter = new StreamWriter(m_FullFileName, true, System.Text.Encoding.UTF8);
+                        streamWriter = new StreamWriter(m_FullFileName, true, Encoding.UTF8);
                     }
-                    catch (IOException) { if (i-- == 0) { e = true; m_IsEnable = false; } }
-                    catch (Exception) { e = true; m_IsEnable = false; }
+                    catch (IOException) { if (i-- == 0) { failed = true; m_IsEnable = false; } }
+                    catch (Exception) { failed = true; m_IsEnable = false; }
                 }
                 else {
 
                     while (m_Queue.TryDequeue(out strLog)) {
-                        e = false;
+                        failed = false;
                         try {
-                            streamWirter.Write(strLog);
+                            streamWriter.Write(strLog);
                         }
                         catch (Exception) {
                             m_IsEnable = false;
-                            e = true;
+                            failed = true;
                             break;
                         }
                     }
@@ -262,20 +262,20 @@ namespace Weldator.Core {
                     // The writer is closed after every drain, so other processes can read the file
                     // between writes.
                     try {
-                        streamWirter.Flush();
-                        streamWirter.Close();
+                        streamWriter.Flush();
+                        streamWriter.Close();
                     }
                     catch (Exception) {
                         m_IsEnable = false;
-                        e = true;
+                        failed = true;
                     }
-                    streamWirter = default;
+                    streamWriter = default;
                 }
                 // A rollover only happens while the writer is still open, which in this loop is
                 // after the pass that opened the file.
-                if (streamWirter?.BaseStream.Length >= m_MaxLengthFile) {
-                    streamWirter.Flush();
-                    streamWirter.Close();
+                if (streamWriter?.BaseStream.Length >= m_MaxLengthFile) {
+                    streamWriter.Flush();
+                    streamWriter.Close();
 
                     ++m_IndexFile;
                     ++m_CountFile;
@@ -288,25 +288,25 @@ namespace Weldator.Core {
                         var fls = System.IO.Directory.GetFiles(m_Directory, "LOG---" + m_FileName + "*.xml").Select(n => Path.GetFileName(n)).ToList();
                         if (fls.Count > 0) {
                             var lstFile = fls.Select(n => m_FilePattern.Match(n)).Where(n => n.Success).Select(n => new { Value = n.Value, index = n.Groups["Index"].Success ? Int32.Parse(n.Groups["Index"].Value) : 0 }).ToList();
-                            m_CountFile = (lstFile.Count());
+                            m_CountFile = lstFile.Count;
                             if (m_CountFile > 0) {
                                 do {
-                                    var INDEX = lstFile.Min(n => n.index);
-                                    var FileName = lstFile.First(n => n.index == INDEX);
+                                    var lowestIndex = lstFile.Min(n => n.index);
+                                    var oldestFile = lstFile.First(n => n.index == lowestIndex);
                                     // Only m_Directory is put in front of the name here, while
                                     // InitFile also adds the folder part of m_FileName.
-                                    File.Delete(m_Directory + FileName.Value);
-                                    lstFile.Remove(FileName);
+                                    File.Delete(m_Directory + oldestFile.Value);
+                                    lstFile.Remove(oldestFile);
                                     --m_CountFile;
                                 } while (m_CountFile >= m_MaxFile);
                             }
                         }
                     }
 
-                    streamWirter = default;
+                    streamWriter = default;
                 }
 
-                if (e) {
+                if (failed) {
                     Thread.Sleep(5000);
                 }
                 // Busy-waits with SpinWait until entries arrive or Dispose clears the flag; after
@@ -315,8 +315,8 @@ namespace Weldator.Core {
                     wait.SpinOnce();
                 }
 
-            } while (m_IsContinueThread || (!e && !m_Queue.IsEmpty));
-            streamWirter?.Close();
+            } while (m_IsContinueThread || (!failed && !m_Queue.IsEmpty));
+            streamWriter?.Close();
         }
         
         /// <summary>
@@ -324,7 +324,7 @@ namespace Weldator.Core {
         /// </summary>
         public void Dispose() {
             m_IsContinueThread = false;
-            System.Threading.Thread.MemoryBarrier();
+            Thread.MemoryBarrier();
             m_ThreadWriteFile.Join();
         }
 
@@ -431,9 +431,9 @@ namespace Weldator.Core {
                 // A string is never passed in here because callers write strings directly, so this
                 // branch only sees real collections.
                 if (dt.GetInterface("IEnumerable") != null) {
-                    IEnumerable obj2 = value as IEnumerable;
+                    IEnumerable items = value as IEnumerable;
                     builder.Append("<ARRAY>");
-                    foreach (Object item in obj2) {
+                    foreach (Object item in items) {
                         builder.Append("<ITEM>");
                         // A null element is written as an empty item.
                         Type t = item?.GetType();
@@ -449,8 +449,8 @@ namespace Weldator.Core {
                 }
                 else if (dt.IsClass) {
                     builder.Append($"<{dt.Name}>");
-                    var propertys = dt.GetProperties(BindingFlags.Public | BindingFlags.Instance);
-                    foreach (var item in propertys) {
+                    var properties = dt.GetProperties(BindingFlags.Public | BindingFlags.Instance);
+                    foreach (var item in properties) {
                         builder.Append($"<{item.Name}>");
                         if (item.PropertyType.IsValueType || item.PropertyType == typeof(String) || item.PropertyType.IsEnum) {
                             builder.Append(SecurityElement.Escape(Convert.ToString(item.GetValue(value))));
