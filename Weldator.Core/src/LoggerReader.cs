@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Weldator.Core;
 
 
 namespace Weldator.Core
@@ -84,7 +83,7 @@ namespace Weldator.Core
             // One 64 KB read buffer is reused for every chunk of every file.
             byte[] buffer = new byte[1024 * 64];
             char[] chars = new char[System.Text.Encoding.UTF8.GetMaxCharCount(buffer.Length)];
-            int readByte = 1024 * 64;
+            int readByte = buffer.Length;
             String logs = string.Empty;
             // Tag names and field values are collected into buffers that double when full.
             char[] TAG = new char[50];
@@ -101,12 +100,11 @@ namespace Weldator.Core
             LOGDetail detail = new LOGDetail();
             // Depth counter into the detail tree used while parsing DETAIL content. The default
             // case pushes a level on every opening tag and pops one on every closing tag.
-            int STK=0;
+            int DetailDepth = 0;
             // How many INNEREXCEPTION tags are open; they nest, one per inner exception.
             int InnerDepth = 0;
             // Whether the open ITEM holds an object rather than text or nothing.
             bool IsItemObject = false;
-            int count = 0;
             foreach (String File in m_Files)
             {
                 using (FileStream Reader = new FileStream(this.m_Directory + File, FileMode.Open, FileAccess.Read))
@@ -114,11 +112,10 @@ namespace Weldator.Core
                     System.Text.Decoder decoder = System.Text.Encoding.UTF8.GetDecoder();
                     do
                     {
-                        count++;
-                        readByte = 1024 * 64;
+                        readByte = buffer.Length;
                         // Caps the last read at the remaining length so Read is never asked for
                         // more than is left.
-                        if (Reader.Position + (long)readByte > Reader.Length)
+                        if (Reader.Position + readByte > Reader.Length)
                         {
                             readByte = (int)(Reader.Length - Reader.Position);
                         }
@@ -161,18 +158,18 @@ namespace Weldator.Core
                                                     if (state.HasFlag(LogState.LOG) && (state & ~LogState.LOG) == LogState.NONE)
                                                     {
                                                         // Marks the position just past this closing '>' as
-                                                        // the start of the unread remainder. Line 610 uses
-                                                        // it to cut the text after each chunk.
+                                                        // the start of the unread remainder. The cut after
+                                                        // each chunk keeps the text from there on.
                                                         LastIndexLog = Index + 1;
                                                         // Each entry gets its own detail holder and an empty
                                                         // detail stack. Without this, values from the
                                                         // previous entry would leak into the next one.
                                                         detail=new LOGDetail();
-                                                        STK = 0;
+                                                        DetailDepth = 0;
                                                         bool ret = true;
                                                         if(from != null)
                                                         {
-                                                            if(((DateTime)from) > logItem.DateTime)
+                                                            if(from > logItem.DateTime)
                                                             {
 
                                                                 ret = false;
@@ -180,7 +177,7 @@ namespace Weldator.Core
                                                         }
                                                         if (to != null)
                                                         {
-                                                            if (((DateTime)to) < logItem.DateTime)
+                                                            if (to < logItem.DateTime)
                                                             {
 
                                                                 ret = false;
@@ -212,7 +209,7 @@ namespace Weldator.Core
                                                         // requires an exception, and false requires none.
                                                         if(IsException != null)
                                                         {
-                                                            if(((bool)IsException) == true)
+                                                            if(IsException == true)
                                                             {
                                                                 if(logItem.Exception == null)
                                                                 {
@@ -239,7 +236,7 @@ namespace Weldator.Core
                                                         // detail tree, and false requires none.
                                                         if (IsDetail != null)
                                                         {
-                                                            if (((bool)IsDetail) == true)
+                                                            if (IsDetail == true)
                                                             {
                                                                 if (logItem.Detail == null)
                                                                 {
@@ -561,7 +558,7 @@ namespace Weldator.Core
                                                         {
                                                             // Text directly inside DETAIL, with no child tags,
                                                             // is stored at the current stack level.
-                                                            detail[STK].Value = readValue;
+                                                            detail[DetailDepth].Value = readValue;
                                                         }
                                                         // The detail tree is attached only when DETAIL
                                                         // closes, so an entry without DETAIL keeps Detail
@@ -593,15 +590,15 @@ namespace Weldator.Core
                                                     {
                                                         // Closing an array at depth 1 first drops back to
                                                         // level 0 before the parent entry is looked up.
-                                                        if (STK == 1)
+                                                        if (DetailDepth == 1)
                                                         {
-                                                            STK--;
+                                                            DetailDepth--;
                                                         }
                                                         state = state & ~LogState.ARRAY;
-                                                        LOGDetail T1 = detail[STK - 1];
+                                                        LOGDetail parent = detail[DetailDepth - 1];
                                                         // The array's parent entry gets the fixed value
                                                         // "Array" in place of any text value.
-                                                        T1.Value = "Array";
+                                                        parent.Value = "Array";
                                                     }
                                                     else
                                                     {
@@ -615,9 +612,9 @@ namespace Weldator.Core
                                                         state |= LogState.ARRAY;
                                                         // An array directly under DETAIL starts the stack at
                                                         // depth 1, so its items are stored below the root.
-                                                        if (STK == 0)
+                                                        if (DetailDepth == 0)
                                                         {
-                                                            STK++;
+                                                            DetailDepth++;
                                                         }
                                                     }
                                                     else
@@ -637,7 +634,7 @@ namespace Weldator.Core
                                                         {
                                                             // An item with plain text becomes a node named
                                                             // "Item" that holds that text.
-                                                            detail[STK] = new LOGDetail()
+                                                            detail[DetailDepth] = new LOGDetail()
                                                             {
                                                                 Name = "Item",
                                                                 Value = readValue
@@ -648,14 +645,14 @@ namespace Weldator.Core
                                                             // An item with no text of its own reuses the node
                                                             // built from its child tag. That tag's name moves
                                                             // into Value and the name becomes "Item".
-                                                            LOGDetail T1 = detail[STK];
-                                                            T1.Value = T1.Name;
-                                                            T1.Name = "Item";
+                                                            LOGDetail item = detail[DetailDepth];
+                                                            item.Value = item.Name;
+                                                            item.Name = "Item";
                                                         }
                                                         else
                                                         {
                                                             // An empty item, as written for a null element.
-                                                            detail[STK] = new LOGDetail() { Name = "Item" };
+                                                            detail[DetailDepth] = new LOGDetail() { Name = "Item" };
                                                         }
                                                         
                                                     }
@@ -690,10 +687,10 @@ namespace Weldator.Core
                                                         // Pops one detail level before storing the value, so
                                                         // the value goes to the node its opening tag
                                                         // created.
-                                                        STK--;
+                                                        DetailDepth--;
                                                         if (IndexValue != 0)
                                                         {
-                                                            detail[STK].Value = readValue;
+                                                            detail[DetailDepth].Value = readValue;
                                                         }
                                                     }
                                                     else
@@ -708,21 +705,20 @@ namespace Weldator.Core
                                                     {
                                                         // At depth 0 the root detail node is named in place.
                                                         // Deeper levels get a new node at the current depth.
-                                                        if (STK > 0)
+                                                        if (DetailDepth > 0)
                                                         {
-                                                            detail[STK] = new LOGDetail()
+                                                            detail[DetailDepth] = new LOGDetail()
                                                             {
                                                                 Name = ReadTAG,
                                                             };
                                                         }
                                                         else
                                                         {
-                                                            detail[STK].Name = ReadTAG;
+                                                            detail[DetailDepth].Name = ReadTAG;
                                                         }
                                                         // Each opening field tag pushes one level, which
-                                                        // line 539 removes when the matching closing tag
-                                                        // arrives.
-                                                        STK++;
+                                                        // the matching closing tag removes again.
+                                                        DetailDepth++;
                                                         IsItemObject = true;
                                                     }
                                                     else
