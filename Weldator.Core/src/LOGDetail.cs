@@ -24,20 +24,19 @@ namespace Weldator.Core
                     if (item.Items != null) {
                         l = item.Items.Count - 1;
                         if (l<0) {
-                            var _i = new LOGDetail();
-                            item.Items.Add(_i);
-                            item = _i;
+                            var child = new LOGDetail();
+                            item.Items.Add(child);
+                            item = child;
                         }
                         else {
                             item = item.Items[l];
                         }
                     }
                     else {
-                        l = 0;
-                        var _i = new LOGDetail();
+                        var child = new LOGDetail();
                         item.Items = new List<LOGDetail>();
-                        item.Items.Add(_i);
-                        item = _i;
+                        item.Items.Add(child);
+                        item = child;
                     }
                     i++;
                 }
@@ -53,20 +52,19 @@ namespace Weldator.Core
                     if (item.Items != null) {
                         l = item.Items.Count - 1;
                         if (l < 0) {
-                            var _i = new LOGDetail();
-                            item.Items.Add(_i);
-                            item = _i;
+                            var child = new LOGDetail();
+                            item.Items.Add(child);
+                            item = child;
                         }
                         else {
                             item = item.Items[l];
                         }
                     }
                     else {
-                        l = 0;
-                        var _i = new LOGDetail();
+                        var child = new LOGDetail();
                         item.Items = new List<LOGDetail>();
-                        item.Items.Add(_i);
-                        item = _i;
+                        item.Items.Add(child);
+                        item = child;
                     }
                     i++;
                 }
