@@ -80,9 +80,9 @@ namespace Weldator.Core.Collection.ThreadSafe
                     else{
                         TempCapacity = (_Values.Length * 2);
                     }
-                    if((uint)TempCapacity > 2147483647u)
+                    if((uint)TempCapacity > (uint)int.MaxValue)
                     {
-                        TempCapacity = 2147483647;
+                        TempCapacity = int.MaxValue;
                     }
                     if(TempCapacity < Size)
                     {

@@ -6,7 +6,7 @@ namespace Weldator.Core.Status.ThreadSafe
     /// Holds a set of bit flags for an enum; each change is made while holding a spin gate on
     /// _StartSet, and waiters poll an event every 50 ms.
     /// </summary>
-    public class Status<TEMPState> where TEMPState : Enum
+    public class Status<TState> where TState : Enum
     {
         /// <summary>
         /// Current flag bits; changed only through Interlocked calls while _StartSet is 1.
@@ -29,7 +29,7 @@ namespace Weldator.Core.Status.ThreadSafe
         /// <summary>
         /// True only when every bit of the enum value is set; None (0) always reads true.
         /// </summary>
-        public bool this[TEMPState status] 
+        public bool this[TState status] 
         {
             get
             {
@@ -53,7 +53,7 @@ namespace Weldator.Core.Status.ThreadSafe
                 }
             }            
         }
-        public bool TrySetFlag(TEMPState status, bool WaitUntilSet = false)
+        public bool TrySetFlag(TState status, bool WaitUntilSet = false)
         {
             // CFlag is reread on each try, so a concurrent change only causes a retry.
             int CFlag = _Flags;
@@ -83,10 +83,10 @@ namespace Weldator.Core.Status.ThreadSafe
             return RtnValue;
         }
         /// <summary>
-        /// Sets status only when none of the notFlog bits are set; CFlag is recomputed with those
+        /// Sets status only when none of the notFlag bits are set; CFlag is recomputed with those
         /// bits cleared each try, so the exchange fails while any of them is present.
         /// </summary>
-        public bool TrySetFlag(TEMPState status, TEMPState notFlog, bool WaitUntilSet)
+        public bool TrySetFlag(TState status, TState notFlag, bool WaitUntilSet)
         {
             int CFlag = 0;
             int Value = Convert.ToInt32(status);
@@ -96,9 +96,9 @@ namespace Weldator.Core.Status.ThreadSafe
                 TempResult = Interlocked.CompareExchange(ref _StartSet, 1, 0);
                 if(TempResult == 0)
                 {
-                    // Example: flags 0b0011, notFlog 0b0010 gives CFlag 0b0001, which does not
+                    // Example: flags 0b0011, notFlag 0b0010 gives CFlag 0b0001, which does not
                     // match 0b0011, so the call waits.
-                    CFlag = (_Flags & ~Convert.ToInt32(notFlog));
+                    CFlag = (_Flags & ~Convert.ToInt32(notFlag));
                     TempResult = Interlocked.CompareExchange(ref _Flags, (CFlag | Value), CFlag);
                     RtnValue = ((TempResult == CFlag) && (_Flags == (CFlag | Value)));
                     Interlocked.Exchange(ref _StartSet, 0);
@@ -116,7 +116,7 @@ namespace Weldator.Core.Status.ThreadSafe
         /// Clears the given bits, always retrying until the exchange succeeds; returns true once it
         /// does.
         /// </summary>
-        public bool TryRemoveFlag(TEMPState status)
+        public bool TryRemoveFlag(TState status)
         {
             int CFlag = _Flags;
             int Value = Convert.ToInt32(status);
