@@ -52,12 +52,12 @@ namespace Minolin.Core.SDK.Welnebex.WebSocket
             
             // The loop ends once Close sets _Socket to null; the pending accept then yields null
             // and nothing is parsed.
-            while (_Socket?.IsBound??false == true)
+            while (_Socket?.IsBound ?? false)
             {
                 var socket = await AcceptAsync();
-                // ConvertRequast is not awaited, so a slow client does not hold up the next
+                // ConvertRequest is not awaited, so a slow client does not hold up the next
                 // accept.
-                if (socket != null) ConvertRequast(socket);
+                if (socket != null) ConvertRequest(socket);
                 OnLogSystem?.Invoke("Next AcceptAsync",SystemLogType.Info);
             }
         }
@@ -65,7 +65,7 @@ namespace Minolin.Core.SDK.Welnebex.WebSocket
         /// Parses only the bytes from a single receive, at most 14336, so a request larger than
         /// that or split across packets is cut off.
         /// </summary>
-        private async void ConvertRequast(Socket socket)
+        private async void ConvertRequest(Socket socket)
         {
             OnLogSystem?.Invoke("ConvertRequast Start", SystemLogType.Info);
             // FindPart collects a flag for each part completed; NextPart is the part the current

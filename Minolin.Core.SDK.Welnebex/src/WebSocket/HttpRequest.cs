@@ -44,7 +44,7 @@ namespace Minolin.Core.SDK.Welnebex.WebSocket
         /// The Connection and Upgrade values are matched exactly and case-sensitively, so
         /// "keep-alive, Upgrade" or "WebSocket" does not count.
         /// </summary>
-        public bool IsWebSocke()
+        public bool IsWebSocket()
         {
             if (Headers?.ContainsKey("Connection") ?? false) 
             {
@@ -68,9 +68,9 @@ namespace Minolin.Core.SDK.Welnebex.WebSocket
         /// Returns null without answering when it is not an upgrade or when a key or version header
         /// is absent.
         /// </summary>
-        public async Task<WebSocket?> AcceptWebSocke()
+        public async Task<WebSocket?> AcceptWebSocket()
         {
-            if (IsWebSocke())
+            if (IsWebSocket())
             {
                 if(Headers!.ContainsKey("Sec-WebSocket-Key") && Headers.ContainsKey("Sec-WebSocket-Version"))
                 {

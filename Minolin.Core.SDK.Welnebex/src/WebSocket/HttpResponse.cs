@@ -32,34 +32,34 @@ namespace Minolin.Core.SDK.Welnebex.WebSocket
         public string StateMessage { get; set; }
         public async Task Send()
         {
-            byte[]? respanceBody = null;
-            if (!string.IsNullOrEmpty(Body)) respanceBody = Encoding.UTF8.GetBytes(Body);
+            byte[]? responseBody = null;
+            if (!string.IsNullOrEmpty(Body)) responseBody = Encoding.UTF8.GetBytes(Body);
 
-            var respance = $"HTTP/1.1 {State} {StateMessage}\r\n";
+            var response = $"HTTP/1.1 {State} {StateMessage}\r\n";
             // Content-Length, Date and Server are only written when Headers is set; without it any
             // body goes out with no length.
             if(Headers != null) 
             {
-                if(respanceBody != null)respance += $"Content-Length: {respanceBody.Length}\r\n";
+                if(responseBody != null)response += $"Content-Length: {responseBody.Length}\r\n";
 
                 // Example: 14:05:09 UTC on 3 Mar 2025 gives "Date: Mon, 03 Mar 2025 14:05:09 GMT".
-                respance += $"Date: {DateTime.Now.ToUniversalTime().ToString("ddd, dd MMM yyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture)} GMT" + "\r\n";
-                respance += $"Server: CalviTro" + "\r\n";
+                response += $"Date: {DateTime.Now.ToUniversalTime().ToString("ddd, dd MMM yyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture)} GMT" + "\r\n";
+                response += $"Server: CalviTro" + "\r\n";
                 foreach(var Key in Headers.Keys)
                 {
-                    respance += Key + ": " + Headers[Key] +"\r\n";
+                    response += Key + ": " + Headers[Key] +"\r\n";
                 }
             }
-            respance += "\r\n";
-            byte[] respanceHeader = Encoding.UTF8.GetBytes(respance);
+            response += "\r\n";
+            byte[] responseHeader = Encoding.UTF8.GetBytes(response);
 
             using(var ms = new MemoryStream())
             {
-                ms.Write(respanceHeader,0, respanceHeader.Length);
-                if(respanceBody != null) ms.Write(respanceBody,0, respanceBody.Length);
-                CTask<int?> cTaskReseve = new CTask<int?>(n => (n.AsyncState as Socket)?.EndSend(n));
-                _Socket.BeginSend(ms.ToArray(),0,(int)ms.Length, SocketFlags.None,cTaskReseve.AsyncCallback,_Socket);
-                await cTaskReseve;
+                ms.Write(responseHeader,0, responseHeader.Length);
+                if(responseBody != null) ms.Write(responseBody,0, responseBody.Length);
+                CTask<int?> cTaskSend = new CTask<int?>(n => (n.AsyncState as Socket)?.EndSend(n));
+                _Socket.BeginSend(ms.ToArray(),0,(int)ms.Length, SocketFlags.None,cTaskSend.AsyncCallback,_Socket);
+                await cTaskSend;
             }
             // Every status other than 101 closes the connection after sending, so one socket
             // carries one response.

@@ -7,7 +7,7 @@ namespace Minolin.Core.SDK.Welnebex.WebSocket
 {
     internal class WebSocket
     {
-        private const int BUFFER_LENGHT = 5 * 1024;
+        private const int BUFFER_LENGTH = 5 * 1024;
         private readonly Socket _Socket;
         private readonly byte _Version;
         private WebSocketMessageHeader _MessageHeader;
@@ -29,18 +29,18 @@ namespace Minolin.Core.SDK.Welnebex.WebSocket
         {
             OnLogSystem?.Invoke($"ReceiveAsync start {Key}", SystemLogType.Info);
             byte[] result = null;
-            var Buffer = new byte[BUFFER_LENGHT];
+            var Buffer = new byte[BUFFER_LENGTH];
             do
             {
-                if (Buffer.Length < BUFFER_LENGHT)
+                if (Buffer.Length < BUFFER_LENGTH)
                 {
-                    Buffer = new byte[BUFFER_LENGHT];
+                    Buffer = new byte[BUFFER_LENGTH];
                 }
                 int? Size = 0;
                 if (_OtherMessageData == null)
                 {
                     OnLogSystem?.Invoke($"ReceiveAsync Internal ReceiveAsync start  {Key}", SystemLogType.Info);
-                    CTask<int?> cTaskReserve = new CTask<int?>(n =>
+                    CTask<int?> cTaskReceive = new CTask<int?>(n =>
                     {
                         OnLogSystem?.Invoke($"ReceiveAsync Internal ReceiveAsync resturn  {Key}", SystemLogType.Info);
                         int? s = null;
@@ -54,9 +54,9 @@ namespace Minolin.Core.SDK.Welnebex.WebSocket
                     });
                     if (_Socket.Connected)
                     {
-                        _Socket.BeginReceive(Buffer, 0, BUFFER_LENGHT, SocketFlags.None,
-                            cTaskReserve.AsyncCallback, _Socket);
-                        Size = await cTaskReserve;
+                        _Socket.BeginReceive(Buffer, 0, BUFFER_LENGTH, SocketFlags.None,
+                            cTaskReceive.AsyncCallback, _Socket);
+                        Size = await cTaskReceive;
                     }
                     else
                     {
@@ -96,7 +96,7 @@ namespace Minolin.Core.SDK.Welnebex.WebSocket
                         }
                         else
                         {
-                            CTask<int?> cTaskReserve = new CTask<int?>(n =>
+                            CTask<int?> cTaskReceive = new CTask<int?>(n =>
                                 {
                                     int? s = null;
                                     try
@@ -110,8 +110,8 @@ namespace Minolin.Core.SDK.Welnebex.WebSocket
                             if (_Socket.Connected)
                             {
                                 _Socket.BeginReceive(Buffer, 0, Buffer.Length, SocketFlags.None,
-                                    cTaskReserve.AsyncCallback, _Socket);
-                                Size = await cTaskReserve;
+                                    cTaskReceive.AsyncCallback, _Socket);
+                                Size = await cTaskReceive;
                             }
                             else
                             {
@@ -140,7 +140,7 @@ namespace Minolin.Core.SDK.Welnebex.WebSocket
                     }
                     else
                     {
-                        CTask<int?> cTaskReserve = new CTask<int?>(n =>
+                        CTask<int?> cTaskReceive = new CTask<int?>(n =>
                         {
                             int? s = null;
                             try
@@ -154,8 +154,8 @@ namespace Minolin.Core.SDK.Welnebex.WebSocket
                         if (_Socket.Connected)
                         {
                             _Socket.BeginReceive(Buffer, 0, Buffer.Length, SocketFlags.None,
-                                cTaskReserve.AsyncCallback, _Socket);
-                            Size = await cTaskReserve;
+                                cTaskReceive.AsyncCallback, _Socket);
+                            Size = await cTaskReceive;
                         }
                         else
                         {
@@ -429,11 +429,11 @@ namespace Minolin.Core.SDK.Welnebex.WebSocket
                         dataReturn = new byte[size];
                     }
                     ulong totalLength = (ulong)(_MessageHeader.TotalLength);
-                    var star = ((_MessageHeader.ReceiveLength - _MessageHeader.HeaderLength)) % 4;
+                    var start = ((_MessageHeader.ReceiveLength - _MessageHeader.HeaderLength)) % 4;
                     _MessageHeader.ReceiveLength += size;
                     for (ulong i = 0; i < totalLength && i < size; i++)
                     {
-                        dataReturn[i] = (byte)(dataBuffer[i] ^ _MessageHeader.Mask[(i + star) % 4]);
+                        dataReturn[i] = (byte)(dataBuffer[i] ^ _MessageHeader.Mask[(i + start) % 4]);
                     }
                     return dataReturn;
                 }
