@@ -19,7 +19,7 @@ namespace Minolin.Core.SDK.Welnebex
         /// The single pending await continuation; a producer swaps it to null before running it so
         /// it runs at most once.
         /// </summary>
-        volatile Action prvCountnute;
+        volatile Action prvContinuation;
         /// <summary>
         /// Context captured when the await was registered; when set, the continuation is posted
         /// back to it instead of the thread pool.
@@ -66,18 +66,18 @@ namespace Minolin.Core.SDK.Welnebex
             Interlocked.MemoryBarrier();
             if (prvIsRunning)
             {
-                if (prvCountnute != null)
+                if (prvContinuation != null)
                 {
                     if (prvContext != null)
                     {
                         // The exchange ensures that when two producers race, only one of them gets
                         // the continuation and resumes the awaiter.
-                        Action? action = Interlocked.Exchange(ref prvCountnute, null);
+                        Action? action = Interlocked.Exchange(ref prvContinuation, null);
                         if (action != null) prvContext.Post(n => action?.Invoke(), null);
                     }
                     else
                     {
-                        Action? action = Interlocked.Exchange(ref prvCountnute, null);
+                        Action? action = Interlocked.Exchange(ref prvContinuation, null);
                         if (action != null) ThreadPool.QueueUserWorkItem(n => action?.Invoke());
                     }
                 }
@@ -92,14 +92,14 @@ namespace Minolin.Core.SDK.Welnebex
             Interlocked.MemoryBarrier();
             if (prvIsRunning)
             {
-                if (prvCountnute != null)
+                if (prvContinuation != null)
                 {
                     if (prvContext != null)
                     {
-                        Action? action = Interlocked.Exchange(ref prvCountnute, null);
+                        Action? action = Interlocked.Exchange(ref prvContinuation, null);
                         if (action != null) prvContext.Post(n => action(), null);
                     }
-                    else Interlocked.Exchange(ref prvCountnute, null)?.Invoke();
+                    else Interlocked.Exchange(ref prvContinuation, null)?.Invoke();
                 }
                 else if (prvResetEvent != null) prvResetEvent.Set();
             }
@@ -114,14 +114,14 @@ namespace Minolin.Core.SDK.Welnebex
             {
                 prvIsRunning = false;
                 Interlocked.MemoryBarrier();
-                if (prvCountnute != null)
+                if (prvContinuation != null)
                 {
                     if (prvContext != null)
                     {
-                        Action? action = Interlocked.Exchange(ref prvCountnute, null);
+                        Action? action = Interlocked.Exchange(ref prvContinuation, null);
                         if (action != null) prvContext.Post(n => (n as Action)?.Invoke(), action);
                     }
-                    else Interlocked.Exchange(ref prvCountnute, null)?.Invoke();
+                    else Interlocked.Exchange(ref prvContinuation, null)?.Invoke();
                 }
                 else if (prvResetEvent != null) prvResetEvent.Set();
             }
@@ -147,12 +147,12 @@ namespace Minolin.Core.SDK.Welnebex
         void INotifyCompletion.OnCompleted(Action continuation)
         {
             if (continuation == null) throw new ArgumentNullException("continuation action can not be null");
-            if (prvCountnute != null) throw new ArgumentNullException("Dont Use to await");
+            if (prvContinuation != null) throw new ArgumentNullException("Dont Use to await");
             Interlocked.Exchange(ref prvContext, SynchronizationContext.Current);
-            Interlocked.Exchange(ref prvCountnute, continuation);
+            Interlocked.Exchange(ref prvContinuation, continuation);
             // An item or the end may have come in after IsCompleted was read and before the
             // continuation was stored; it is then run here, once.
-            if (!prvIsRunning || !prvQueue.IsEmpty) Interlocked.Exchange(ref prvCountnute, null)?.Invoke();
+            if (!prvIsRunning || !prvQueue.IsEmpty) Interlocked.Exchange(ref prvContinuation, null)?.Invoke();
         }
         /// <summary>
         /// An await completes synchronously when an item is queued or production has ended, which

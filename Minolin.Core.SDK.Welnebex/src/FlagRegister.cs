@@ -55,17 +55,17 @@ namespace Minolin.Core.SDK.Welnebex
             {
                 tasks.Add(act);
             }
-            foreach (var actionIndex in tasks)
+            foreach (var action in tasks)
             {
-                if (actionIndex != null)
+                if (action != null)
                 {
                     if (_Context != null)
                     {
-                        _Context.Post((n) => { actionIndex?.Invoke(); }, null);
+                        _Context.Post((n) => { action?.Invoke(); }, null);
                     }
                     else
                     {
-                        actionIndex?.Invoke();
+                        action?.Invoke();
                     }
                 }
                 else
@@ -73,7 +73,7 @@ namespace Minolin.Core.SDK.Welnebex
             }
         }
     }
-    internal class Status<TEMPState> where TEMPState : Enum
+    internal class Status<TState> where TState : Enum
     {
         int prvFlags;
         AwaitableWaitHandler prvWait;
@@ -84,7 +84,7 @@ namespace Minolin.Core.SDK.Welnebex
             prvWait = new AwaitableWaitHandler();
         }
 
-        public bool this[TEMPState status]
+        public bool this[TState status]
         {
             get
             {
@@ -104,7 +104,7 @@ namespace Minolin.Core.SDK.Welnebex
         /// ==> تلاش برای فعال سازی حالت برای ارتباط موفق
         /// </summary>
         /// <param name="status">حالت</param>
-        public async Task<bool> TrySetFlag(TEMPState status, bool WaitUntilSet = false)
+        public async Task<bool> TrySetFlag(TState status, bool WaitUntilSet = false)
         {
             int prvOriginalFlags = prvFlags;
             int prvExtension = Convert.ToInt32(status);
@@ -126,7 +126,7 @@ namespace Minolin.Core.SDK.Welnebex
             return prvResult;
         }
 
-        public async Task<bool> TrySetFlag(TEMPState status, TEMPState notFlog, bool WaitUntilSet)
+        public async Task<bool> TrySetFlag(TState status, TState notFlag, bool WaitUntilSet)
         {
             int prvOriginalFlags = 0;
             int prvExtension = Convert.ToInt32(status);
@@ -134,7 +134,7 @@ namespace Minolin.Core.SDK.Welnebex
             bool prvResult = false;
             do
             {
-                prvOriginalFlags = prvFlags & ~Convert.ToInt32(notFlog);
+                prvOriginalFlags = prvFlags & ~Convert.ToInt32(notFlag);
                 prvTemp = Interlocked.CompareExchange(ref prvFlags,
                     prvOriginalFlags | prvExtension, prvOriginalFlags);
                 prvResult = (prvTemp == prvOriginalFlags) &&
@@ -152,7 +152,7 @@ namespace Minolin.Core.SDK.Welnebex
         /// ==> تلاش برای حذف کردن حالت برای ارتباط موفق
         /// </summary>
         /// <param name="status">حالت</param>
-        public async Task<bool> TryRemoveFlag(TEMPState status)
+        public async Task<bool> TryRemoveFlag(TState status)
         {
             int prvOriginalFlags = prvFlags;
             int prvRemove = Convert.ToInt32(status);
@@ -193,7 +193,7 @@ namespace Minolin.Core.SDK.Welnebex
                 }
                 i <<= 1;
             }
-            return $"State : " + new string(chars);
+            return "State : " + new string(chars);
         }
     }
 }

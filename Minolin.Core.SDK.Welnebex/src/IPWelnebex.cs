@@ -1,4 +1,3 @@
-using Minolin.Core.SDK;
 
 namespace Minolin.Core.SDK.Welnebex
 {

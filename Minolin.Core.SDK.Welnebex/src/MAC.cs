@@ -85,9 +85,9 @@ namespace Minolin.Core.SDK.Welnebex
         /// </summary>
         public override string ToString()
         {
-            return string.Format($"{prvMacBytes[0]:X2}-{prvMacBytes[1]:X2}"
+            return $"{prvMacBytes[0]:X2}-{prvMacBytes[1]:X2}"
                 + $"-{prvMacBytes[2]:X2}-{prvMacBytes[3]:X2}"
-                + $"-{prvMacBytes[4]:X2}-{prvMacBytes[5]:X2}");
+                + $"-{prvMacBytes[4]:X2}-{prvMacBytes[5]:X2}";
         }
 
 
@@ -98,20 +98,20 @@ namespace Minolin.Core.SDK.Welnebex
         {
             if (obj is MAC)
             {
-                MAC mAC = (MAC)obj;
-                if (mAC == null)
+                MAC mac = (MAC)obj;
+                if (mac == null)
                     return false;
-                return mAC.prvMacNumber == this.prvMacNumber;
+                return mac.prvMacNumber == this.prvMacNumber;
             }
             else
                 return base.Equals(obj);
 
         }
-        public bool Equals(MAC mAC)
+        public bool Equals(MAC mac)
         {
-            if (mAC == null)
+            if (mac == null)
                 return false;
-            return mAC.prvMacNumber == this.prvMacNumber;
+            return mac.prvMacNumber == this.prvMacNumber;
         }
         public override int GetHashCode()
         {
@@ -122,10 +122,10 @@ namespace Minolin.Core.SDK.Welnebex
         {
             if (obj is MAC)
             {
-                MAC mAC = (MAC)obj;
-                if (mAC == null)
+                MAC mac = (MAC)obj;
+                if (mac == null)
                     return 0;
-                return this.prvMacNumber.CompareTo(mAC.prvMacNumber);
+                return this.prvMacNumber.CompareTo(mac.prvMacNumber);
             }
             else
                 return 0;

@@ -1,4 +1,3 @@
-using Minolin.Core.SDK;
 using System.Threading.Tasks;
 
 namespace Minolin.Core.SDK.Welnebex

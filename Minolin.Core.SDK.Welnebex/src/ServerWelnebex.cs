@@ -88,7 +88,7 @@ namespace Minolin.Core.SDK.Welnebex
             string serial = Header(request, "Serial");
             int query = request.Url.IndexOf('?');
             if (string.IsNullOrEmpty(serial) && query >= 0) serial = HttpUtility.ParseQueryString(request.Url.Substring(query + 1))["serial"];
-            if (string.IsNullOrEmpty(serial) || !request.IsWebSocke())
+            if (string.IsNullOrEmpty(serial) || !request.IsWebSocket())
             {
                 await RefuseAsync(request, 400, "Bad Request");
                 return;
@@ -103,7 +103,7 @@ namespace Minolin.Core.SDK.Welnebex
                     return;
                 }
             }
-            var socket = await request.AcceptWebSocke();
+            var socket = await request.AcceptWebSocket();
             if (socket == null)
             {
                 await RefuseAsync(request, 400, "Bad Request");

@@ -3,8 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Security.Cryptography;
-using Newtonsoft.Json;
-using System.Net.NetworkInformation;
 
 namespace Minolin.Core.SDK.Welnebex
 {
