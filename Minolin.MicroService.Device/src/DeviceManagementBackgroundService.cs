@@ -1,4 +1,3 @@
-using Minolin.Core;
 using Minolin.MicroService.Device.Definitions;
 using Minolin.MicroService.Device.DataManagement;
 using Minolin.MicroService.Device.DataManagement.DataBase;
@@ -98,8 +97,7 @@ namespace Minolin.MicroService.Device
                 .UseWindowsService((n) => { n.ServiceName = serviceName; })
                 .Build()!;
 
-            var RunAsyncTask = Host.RunAsync();
-            return RunAsyncTask;
+            return Host.RunAsync();
         }
 
         /// <summary>
@@ -241,9 +239,9 @@ namespace Minolin.MicroService.Device
 
                         if (DeviceAgent != null)
                         {
-                            var TestLogs = DeviceManager.GetLogs(DeviceAgent, true, null, null);
+                            var NewLogs = DeviceManager.GetLogs(DeviceAgent, true, null, null);
 
-                            if (TestLogs != null && TestLogs.Count() > 0)
+                            if (NewLogs != null && NewLogs.Count() > 0)
                             {
                                 var Replicate = DatabaseTransferController.Default;
                                 // One connection and one command per device with logs; the command
@@ -266,8 +264,7 @@ namespace Minolin.MicroService.Device
                                     }
 
                                     int Ok = 0, BadOk = 0, Count = 0;
-                                    List<(string, string, dynamic)> Records = new List<(string, string, dynamic)>();
-                                    foreach (var Log in TestLogs)
+                                    foreach (var Log in NewLogs)
                                     {
                                         if (Count > 10)
                                             break;
@@ -278,8 +275,8 @@ namespace Minolin.MicroService.Device
                                             // Parameter names carry a one-character prefix:
                                             // "@PersonnelCode" matches DestinationField
                                             // "PersonnelCode".
-                                            var FielName = Cmd.Parameters[i].ParameterName.Substring(1);
-                                            var Setting = Replicate?.Fields?.FirstOrDefault(n => n.DestinationField == FielName);
+                                            var FieldName = Cmd.Parameters[i].ParameterName.Substring(1);
+                                            var Setting = Replicate?.Fields?.FirstOrDefault(n => n.DestinationField == FieldName);
 
                                             // Parameters without a matching field, or whose field
                                             // has no FieldName, keep the value they already hold.
