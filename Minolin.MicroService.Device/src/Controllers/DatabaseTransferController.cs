@@ -74,7 +74,7 @@ namespace Minolin.MicroService.Device.Controllers
                                     _Default.Fields = new List<DatabaseTransferFieldModel>();
                                     foreach (var field in resultGDTF.Output)
                                     {
-                                        _Default.Fields.Add(new DatabaseTransferFieldModel() { IfNull = field.IfNull, IsNullable = field.IsNullable, IsUnique = field.IsUnique, DestinationField = field.DestinationField, DestinationFieldType = (SqlDbType?)field.DestinationFieldType, SqlTypeLength = field.SqlTypeLength, FieldName = (AttendanceLogField?)field.FieldName, FillingChar = field.FillingChar, FillingDirection = (Minolin.MicroService.Device.Definitions.FillingDirection?)field.FillingDirection, FixedLength = field.FixedLength, Formatting = field.Formatting, LeftAdditive = field.LeftAdditive, RightAdditive = field.RightAdditive, ID = field.ID, ConstantValue = field.ConstantValue });
+                                        _Default.Fields.Add(new DatabaseTransferFieldModel() { IfNull = field.IfNull, IsNullable = field.IsNullable, IsUnique = field.IsUnique, DestinationField = field.DestinationField, DestinationFieldType = (SqlDbType?)field.DestinationFieldType, SqlTypeLength = field.SqlTypeLength, FieldName = (AttendanceLogField?)field.FieldName, FillingChar = field.FillingChar, FillingDirection = (FillingDirection?)field.FillingDirection, FixedLength = field.FixedLength, Formatting = field.Formatting, LeftAdditive = field.LeftAdditive, RightAdditive = field.RightAdditive, ID = field.ID, ConstantValue = field.ConstantValue });
                                     }
                                     foreach (var field in _Default.Fields)
                                     {
@@ -112,7 +112,7 @@ namespace Minolin.MicroService.Device.Controllers
         {
             prvService = service;
         }
-        [Minolin.MicroService.ServiceModel.HttpGet]
+        [HttpGet]
         public IResult GetDatabaseTransferSettings(out List<DatabaseTransferModel> databaseTransfers)
         {
             databaseTransfers = new List<DatabaseTransferModel>();
@@ -146,7 +146,7 @@ namespace Minolin.MicroService.Device.Controllers
                                     DatabaseTransfer.Fields = new List<DatabaseTransferFieldModel>();
                                     foreach (var field in resultGDTF.Output)
                                     {
-                                        DatabaseTransfer.Fields.Add(new DatabaseTransferFieldModel() { IfNull = field.IfNull, IsNullable = field.IsNullable, IsUnique = field.IsUnique, DestinationField = field.DestinationField, DestinationFieldType = (SqlDbType?)field.DestinationFieldType, SqlTypeLength = field.SqlTypeLength, FieldName = (AttendanceLogField?)field.FieldName, FillingChar = field.FillingChar, FillingDirection = (Minolin.MicroService.Device.Definitions.FillingDirection?)field.FillingDirection, FixedLength = field.FixedLength, Formatting = field.Formatting, LeftAdditive = field.LeftAdditive, RightAdditive = field.RightAdditive, ID = field.ID, ConstantValue = field.ConstantValue });
+                                        DatabaseTransfer.Fields.Add(new DatabaseTransferFieldModel() { IfNull = field.IfNull, IsNullable = field.IsNullable, IsUnique = field.IsUnique, DestinationField = field.DestinationField, DestinationFieldType = (SqlDbType?)field.DestinationFieldType, SqlTypeLength = field.SqlTypeLength, FieldName = (AttendanceLogField?)field.FieldName, FillingChar = field.FillingChar, FillingDirection = (FillingDirection?)field.FillingDirection, FixedLength = field.FixedLength, Formatting = field.Formatting, LeftAdditive = field.LeftAdditive, RightAdditive = field.RightAdditive, ID = field.ID, ConstantValue = field.ConstantValue });
                                     }
                                     foreach (var field in DatabaseTransfer.Fields)
                                     {
@@ -239,8 +239,7 @@ namespace Minolin.MicroService.Device.Controllers
                                         dataBase.ID = result.Output;
                                     }
                                 }
-                                if (Field.ConversionModel != null
-                                    && Field.ConversionModel != null)
+                                if (Field.ConversionModel != null)
                                 {
                                     if (Field.ID != null)
                                     {
@@ -278,7 +277,7 @@ namespace Minolin.MicroService.Device.Controllers
             }
             return Results.Ok();
         }
-        [Minolin.MicroService.ServiceModel.HttpDelete]
+        [HttpDelete]
         public async Task<IResult> DeleteDatabaseTransferSettings(int? ID)
         {
             DBResult<int> IsDelete = null;
@@ -313,7 +312,7 @@ namespace Minolin.MicroService.Device.Controllers
             return IsDelete?.Result == DBOperationResult.Successfull
                 && IsDelete?.Output > 0 ? Results.Ok() : Results.UnprocessableEntity("con not delete resource");
         }
-        [Minolin.MicroService.ServiceModel.HttpGet("checkconnection", "application/json")]
+        [HttpGet("checkconnection", "application/json")]
         public IResult CheckConnection(DatabaseTransferModel model)
         {
             SqlConnection connect = new(model.CreateConnectionString(false));
@@ -328,7 +327,7 @@ namespace Minolin.MicroService.Device.Controllers
             connect.Close();
             return Results.Ok();
         }
-        [Minolin.MicroService.ServiceModel.HttpGet("columns", "application/json")]
+        [HttpGet("columns", "application/json")]
         public IResult GetTableColumns(string ServerName, bool IsWindowsAuthentication, string UserName, string Password, string databaseName, string tableName, out List<DatabaseTransferFieldModel> columns)
         {
             columns = null;
@@ -366,7 +365,7 @@ namespace Minolin.MicroService.Device.Controllers
             }
             return Results.Ok();
         }
-        [Minolin.MicroService.ServiceModel.HttpGet("tables", "application/json")]
+        [HttpGet("tables", "application/json")]
         public IResult GetTableList(string? ServerName, bool IsWindowsAuthentication, string? UserName, string? Password, string? databaseName, out List<string> tables)
         {
             DatabaseTransferModel model = new DatabaseTransferModel() { ServerName = ServerName, IsWindowsAuthentication = IsWindowsAuthentication, UserName = UserName, Password = Password, DatabaseName = databaseName };
@@ -402,7 +401,7 @@ namespace Minolin.MicroService.Device.Controllers
             }
             return Results.Ok();
         }
-        [Minolin.MicroService.ServiceModel.HttpGet("databases", "application/json")]
+        [HttpGet("databases", "application/json")]
         public IResult GetDatabaseList(string? ServerName, bool IsWindowsAuthentication, string? UserName, string? Password, out List<string> databases)
         {
             databases = null;

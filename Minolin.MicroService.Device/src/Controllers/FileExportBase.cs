@@ -92,7 +92,7 @@ namespace Minolin.MicroService.Device.Controllers
                                         {
                                             if (r3.Output != null)
                                             {
-                                                field.ConversionModel = new System.Collections.Generic.List<ConversionItem>();
+                                                field.ConversionModel = new List<ConversionItem>();
                                                 foreach (var c in r3.Output)
                                                 {
                                                     // A null conversion is stored as an empty string, so
@@ -294,7 +294,7 @@ namespace Minolin.MicroService.Device.Controllers
                                         {
                                             if (r3.Output != null)
                                             {
-                                                field.ConversionModel = new System.Collections.Generic.List<ConversionItem>();
+                                                field.ConversionModel = new List<ConversionItem>();
                                                 foreach (var c in r3.Output)
                                                 {
                                                     field.ConversionModel.Add(new ConversionItem()
