@@ -20,7 +20,7 @@ namespace Minolin.MicroService.Device.Definitions
 
 		private readonly string? prvTipKey;
 
-		private readonly PropertyInfo? prvConstraintProeprty;
+		private readonly PropertyInfo? prvConstraintProperty;
 
 		private readonly MethodInfo? prvConstraintMethod;
 
@@ -69,10 +69,10 @@ namespace Minolin.MicroService.Device.Definitions
 				}
 				// Both lookups run. When a property and a method share the name, Constraints reads
 				// the property.
-				prvConstraintProeprty = constraintContainer.GetProperty(constraintMemberName, BindingFlags.Public | BindingFlags.Static | BindingFlags.NonPublic);
+				prvConstraintProperty = constraintContainer.GetProperty(constraintMemberName, BindingFlags.Public | BindingFlags.Static | BindingFlags.NonPublic);
 				prvConstraintMethod = constraintContainer.GetMethod(constraintMemberName, BindingFlags.Public | BindingFlags.Static | BindingFlags.NonPublic);
 			}
-			if (prvEnumType == null && prvConstraintProeprty == null && prvConstraintMethod == null)
+			if (prvEnumType == null && prvConstraintProperty == null && prvConstraintMethod == null)
 			{
 				throw new InvalidOperationException($"Ether type '{constraintContainer}' must be Enum or must contain Member '{constraintMemberName}'");
 			}
@@ -144,7 +144,7 @@ namespace Minolin.MicroService.Device.Definitions
 		internal bool CheckValue(EntityModel model, List<(string, object)> messages)
 		{
 			string? value = model[Name];
-			var hasErrors = false;
+			var isValid = false;
 			if (DataType == DataType.Selective)
 			{
 				// A Selective property with no resolvable choices accepts any value, including
@@ -157,7 +157,7 @@ namespace Minolin.MicroService.Device.Definitions
 					return false;
 				}
 				// The stored value must be the decimal byte code of one of the choices, e.g. "3".
-				if (!byte.TryParse(value, out var b3ValueEntry) || !Constraints.Any(n => n.Item1 == b3ValueEntry))
+				if (!byte.TryParse(value, out var choiceID) || !Constraints.Any(n => n.Item1 == choiceID))
 				{
 					messages.Add((String.Format(Properties.Resources.Error_ValueNotValid, value, Name), null));
 					return false;
@@ -171,7 +171,7 @@ namespace Minolin.MicroService.Device.Definitions
 			{
 				return true;
 			}
-			hasErrors = true;
+			isValid = true;
 			// Default stands in only for a null value, not for an empty string.
 			value ??= Default;
 			if (value == null)
@@ -194,7 +194,7 @@ namespace Minolin.MicroService.Device.Definitions
 						if (RegexString != null && !Regex.IsMatch(value, RegexString))
 						{
 							messages.Add((String.Format(Properties.Resources.Error_ValueInvalidFormat, value, Name), null));
-							hasErrors = false;
+							isValid = false;
 						}
 						else
 						{
@@ -205,12 +205,12 @@ namespace Minolin.MicroService.Device.Definitions
 							if (min != null && min > value.Length)
 							{
 								messages.Add((String.Format(Properties.Resources.Error_StringLeast, value, Name, Min), null));
-								hasErrors = false;
+								isValid = false;
 							}
 							if (max != null && max < value.Length)
 							{
 								messages.Add((String.Format(Properties.Resources.Error_StringMost, value, Name, Max), null));
-								hasErrors = false;
+								isValid = false;
 							}
 						}
 					}
@@ -219,7 +219,7 @@ namespace Minolin.MicroService.Device.Definitions
 					if (!bool.TryParse(value, out _))
 					{
 						messages.Add((String.Format(Properties.Resources.Error_ValueNotValid, value, Name), null));
-						hasErrors = false;
+						isValid = false;
 					}
 					break;
 				case DataType.Integer:
@@ -227,7 +227,7 @@ namespace Minolin.MicroService.Device.Definitions
 						if (!long.TryParse(value, out var valueL))
 						{
 							messages.Add((String.Format(Properties.Resources.Error_ValueNotValid, value, Name), null));
-							hasErrors = false;
+							isValid = false;
 						}
 						else
 						{
@@ -238,12 +238,12 @@ namespace Minolin.MicroService.Device.Definitions
 							if (min != null && min > valueL)
 							{
 								messages.Add((String.Format(Properties.Resources.Error_ValueGreaterThan, value, Name, Min), null));
-								hasErrors = false;
+								isValid = false;
 							}
 							if (max != null && max < valueL)
 							{
 								messages.Add((String.Format(Properties.Resources.Error_ValueLessThan, value, Name, Max), null));
-								hasErrors = false;
+								isValid = false;
 							}
 						}
 						break;
@@ -253,7 +253,7 @@ namespace Minolin.MicroService.Device.Definitions
 						if (!double.TryParse(value, NumberStyles.Float, EnCulture, out var valueF))
 						{
 							messages.Add((String.Format(Properties.Resources.Error_ValueNotValid, value, Name), null));
-							hasErrors = false;
+							isValid = false;
 						}
 						else
 						{
@@ -262,12 +262,12 @@ namespace Minolin.MicroService.Device.Definitions
 							if (min != null && min > valueF)
 							{
 								messages.Add((String.Format(Properties.Resources.Error_ValueGreaterThan, value, Name, Min), null));
-								hasErrors = false;
+								isValid = false;
 							}
 							if (max != null && max < valueF)
 							{
 								messages.Add((String.Format(Properties.Resources.Error_ValueLessThan, value, Name, Max), null));
-								hasErrors = false;
+								isValid = false;
 							}
 						}
 						break;
@@ -279,7 +279,7 @@ namespace Minolin.MicroService.Device.Definitions
 						if (!DateTime.TryParseExact(value, "yyyy/M/d", EnCulture, DateTimeStyles.AssumeLocal, out var valueDt))
 						{
 							messages.Add((String.Format(Properties.Resources.Error_ValueNotValid, value, Name), null));
-							hasErrors = false;
+							isValid = false;
 						}
 						else
 						{
@@ -288,12 +288,12 @@ namespace Minolin.MicroService.Device.Definitions
 							if (min != null && min > valueDt)
 							{
 								messages.Add((String.Format(Properties.Resources.Error_ValueGreaterThan, value, Name, Min), null));
-								hasErrors = false;
+								isValid = false;
 							}
 							if (max != null && max < valueDt)
 							{
 								messages.Add((String.Format(Properties.Resources.Error_ValueLessThan, value, Name, Max), null));
-								hasErrors = false;
+								isValid = false;
 							}
 						}
 						break;
@@ -304,7 +304,7 @@ namespace Minolin.MicroService.Device.Definitions
 						if (!TimeSpan.TryParseExact(value, "h\\:m\\:s", EnCulture, out var valueDt))
 						{
 							messages.Add((String.Format(Properties.Resources.Error_ValueNotValid, value, Name), null));
-							hasErrors = false;
+							isValid = false;
 						}
 						else
 						{
@@ -313,12 +313,12 @@ namespace Minolin.MicroService.Device.Definitions
 							if (min != null && min > valueDt)
 							{
 								messages.Add((String.Format(Properties.Resources.Error_ValueGreaterThan, value, Name, Min), null));
-								hasErrors = false;
+								isValid = false;
 							}
 							if (max != null && max < valueDt)
 							{
 								messages.Add((String.Format(Properties.Resources.Error_ValueLessThan, value, Name, Max), null));
-								hasErrors = false;
+								isValid = false;
 							}
 						}
 						break;
@@ -329,7 +329,7 @@ namespace Minolin.MicroService.Device.Definitions
 						if (!TimeSpan.TryParseExact(value, "d\\.h\\:m\\:s", EnCulture, out var valueTs))
 						{
 							messages.Add((String.Format(Properties.Resources.Error_ValueNotValid, value, Name), null));
-							hasErrors = false;
+							isValid = false;
 						}
 						else
 						{
@@ -338,12 +338,12 @@ namespace Minolin.MicroService.Device.Definitions
 							if (min != null && min > valueTs)
 							{
 								messages.Add((String.Format(Properties.Resources.Error_ValueGreaterThan, value, Name, Min), null));
-								hasErrors = false;
+								isValid = false;
 							}
 							if (max != null && max < valueTs)
 							{
 								messages.Add((String.Format(Properties.Resources.Error_ValueLessThan, value, Name, Max), null));
-								hasErrors = false;
+								isValid = false;
 							}
 						}
 						break;
@@ -351,7 +351,7 @@ namespace Minolin.MicroService.Device.Definitions
 				default:
 					break;
 			}
-			return hasErrors;
+			return isValid;
 		}
 
 		/// <summary>
@@ -375,7 +375,7 @@ namespace Minolin.MicroService.Device.Definitions
 				{
 					// A member that returns any other type yields null, which makes CheckValue
 					// accept every value.
-					result = (prvConstraintProeprty == null ? prvConstraintMethod?.Invoke(null, null) : prvConstraintProeprty.GetValue(null)) as List<(byte, string)>;
+					result = (prvConstraintProperty == null ? prvConstraintMethod?.Invoke(null, null) : prvConstraintProperty.GetValue(null)) as List<(byte, string)>;
 				}
 				return result;
 			}

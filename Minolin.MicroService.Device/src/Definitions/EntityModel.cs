@@ -126,7 +126,7 @@ public abstract class EntityModel<A> : EntityModel where A : EntityCustomPropert
                 IsDataEntry = n.Value.IsDataEntry,
                 DataType = n.Value.DataType,
                 CategoryID = n.Value.CategoryID,
-                Constraints = n.Value.Constraints?.Select(@as => new PropertyConstraintModel { ID = @as.ID, Name = @as.Name }).ToList()
+                Constraints = n.Value.Constraints?.Select(constraint => new PropertyConstraintModel { ID = constraint.ID, Name = constraint.Name }).ToList()
             }).ToList() :
              //Return specific properties if typeID is given
              PropertiesPrivate
@@ -139,7 +139,7 @@ public abstract class EntityModel<A> : EntityModel where A : EntityCustomPropert
                 IsDataEntry = n.Value.IsDataEntry,
                 DataType = n.Value.DataType,
                 CategoryID = n.Value.CategoryID,
-                Constraints = n.Value.Constraints?.Select(@as => new PropertyConstraintModel { ID = @as.ID, Name = @as.Name }).ToList()
+                Constraints = n.Value.Constraints?.Select(constraint => new PropertyConstraintModel { ID = constraint.ID, Name = constraint.Name }).ToList()
             }).ToList();
     }
 
@@ -175,15 +175,15 @@ public abstract class EntityModel<A> : EntityModel where A : EntityCustomPropert
     /// <returns></returns>
     public V? GetValue<V>(string name)
     {
-        var vv = this[name];
-        if (vv == null)
+        var json = this[name];
+        if (json == null)
         {
             return default;
         }
 
         // A stored JSON "null" literal is not caught by the check above; it is deserialized and
         // gives default for reference types.
-        return JsonSerializer.Deserialize<V>(vv);
+        return JsonSerializer.Deserialize<V>(json);
     }
 
     /// <summary>
@@ -243,13 +243,13 @@ public static class EntityModelExtension
     /// <returns></returns>
     public static V? GetValue<V>(this EntityModel entity, string name)
     {
-        var vv = entity[name];
-        if (vv == null)
+        var json = entity[name];
+        if (json == null)
         {
             return default;
         }
 
-        return JsonSerializer.Deserialize<V>(vv);
+        return JsonSerializer.Deserialize<V>(json);
     }
 
     /// <summary>
@@ -287,7 +287,7 @@ public static class EntityModelExtension
         return ret;
     }
 
-    public static Microsoft.AspNetCore.Http.IResult ToServerError(this Exception ee)
+    public static Microsoft.AspNetCore.Http.IResult ToServerError(this Exception exception)
     {
         // The exception message is left out of the 500 response, and only Exception.Data goes out
         // as extensions. A Data key whose ToString repeats an earlier one makes ToDictionary
@@ -298,21 +298,21 @@ public static class EntityModelExtension
         statusCode: 500,
         title: null,
         type: null,
-        extensions: ee.Data.Cast<System.Collections.DictionaryEntry>().ToDictionary(n => n.Key.ToString()!, n => n.Value)
+        extensions: exception.Data.Cast<System.Collections.DictionaryEntry>().ToDictionary(n => n.Key.ToString()!, n => n.Value)
         );
     }
 
-    public static Microsoft.AspNetCore.Http.IResult ToUnprocessable(this Exception ee)
+    public static Microsoft.AspNetCore.Http.IResult ToUnprocessable(this Exception exception)
     {
         // Unlike ToServerError, the message is exposed as the detail, because 422 is meant for
         // errors the caller can act on.
         return Results.Problem(
-        detail: ee.Message,
+        detail: exception.Message,
         instance: null,
         statusCode: 422,
         title: null,
         type: null,
-        extensions: ee.Data.Cast<System.Collections.DictionaryEntry>().ToDictionary(n => n.Key.ToString()!, n => n.Value)
+        extensions: exception.Data.Cast<System.Collections.DictionaryEntry>().ToDictionary(n => n.Key.ToString()!, n => n.Value)
         );
     }
 }
@@ -374,7 +374,7 @@ public class EntityModelJsonConverter<T> : JsonConverter<T> where T : EntityMode
                         return ret;
                     }
 
-                    #region Gets ride of the last ',' and writes the property value into ret
+                    #region Gets rid of the last ',' and writes the property value into ret
 
                     // Values are written with a trailing comma, so the last one is trimmed before
                     // the closing brace. For example, {"a":1, becomes {"a":1}.
@@ -421,7 +421,7 @@ public class EntityModelJsonConverter<T> : JsonConverter<T> where T : EntityMode
                     break;
                 case JsonTokenType.EndArray:
 
-                    #region Gets ride of the last ',' and writes the property value into ret
+                    #region Gets rid of the last ',' and writes the property value into ret
 
                     if (currentvalue[^1] == ',')
                     {
@@ -470,7 +470,7 @@ public class EntityModelJsonConverter<T> : JsonConverter<T> where T : EntityMode
                 case JsonTokenType.True:
                 case JsonTokenType.False:
                 case JsonTokenType.Null:
-                    var vvv = reader.TokenType switch
+                    var valueJson = reader.TokenType switch
                     {
                         JsonTokenType.String => JsonSerializer.Serialize(reader.GetString()),
                         JsonTokenType.Number => System.Text.Encoding.UTF8.GetString(reader.ValueSpan),
@@ -484,16 +484,16 @@ public class EntityModelJsonConverter<T> : JsonConverter<T> where T : EntityMode
                         {
                             throw new JsonException();
                         }
-                        ret[currentName] = vvv;
+                        ret[currentName] = valueJson;
                     }
                     else
                     {
                         // Array elements have no name. An object member uses currentName2, quoted.
                         // A separator follows, as after a nested value.
                         if (currentName2 == null)
-                            currentvalue.Append(vvv ?? "null").Append(',');
+                            currentvalue.Append(valueJson ?? "null").Append(',');
                         else
-                            currentvalue.Append(JsonSerializer.Serialize(currentName2)).Append(':').Append(vvv ?? "null").Append(',');
+                            currentvalue.Append(JsonSerializer.Serialize(currentName2)).Append(':').Append(valueJson ?? "null").Append(',');
                     }
 
                     break;
@@ -519,11 +519,11 @@ public class EntityModelJsonConverter<T> : JsonConverter<T> where T : EntityMode
         writer.WriteStartObject();
         foreach (var item in value)
         {
-            var vv = value[item];
-            if (vv != null)
+            var json = value[item];
+            if (json != null)
             {
                 writer.WritePropertyName(item);
-                writer.WriteRawValue(vv);
+                writer.WriteRawValue(json);
             }
         }
 
