@@ -51,7 +51,7 @@ public record DatabaseTransferFieldModel: IFormatInfoProvider
             DestinationFieldType != SqlDbType.Text && DestinationFieldType != SqlDbType.NText &&
             DestinationFieldType != SqlDbType.VarChar && DestinationFieldType != SqlDbType.NVarChar)
         {
-            var type = false;
+            var pending = false;
             switch (DestinationFieldType)
             {
                 case SqlDbType.Binary:
@@ -60,15 +60,15 @@ public record DatabaseTransferFieldModel: IFormatInfoProvider
                     value = log.Image;
                     break;
                 default:
-                    type = true;
+                    pending = true;
                     break;
             }
 
 
             // Only a column that is not binary is converted by type, and only without Formatting.
-            if (type && Formatting == null)
+            if (pending && Formatting == null)
             {
-                type = false;
+                pending = false;
                 switch (DestinationFieldType)
                 {
                     case SqlDbType.TinyInt:
@@ -90,7 +90,7 @@ public record DatabaseTransferFieldModel: IFormatInfoProvider
                                 value = (byte)(int)log.AuthenticationType;
                                 break;
                             default:
-                                type = true;
+                                pending = true;
                                 break;
                         }
 
@@ -111,7 +111,7 @@ public record DatabaseTransferFieldModel: IFormatInfoProvider
                                 value = (short)(int)log.AuthenticationType;
                                 break;
                             default:
-                                type = true;
+                                pending = true;
                                 break;
                         }
 
@@ -138,7 +138,7 @@ public record DatabaseTransferFieldModel: IFormatInfoProvider
                                 value = (log.Date - G1900).Days;
                                 break;
                             default:
-                                type = true;
+                                pending = true;
                                 break;
                         }
 
@@ -167,7 +167,7 @@ public record DatabaseTransferFieldModel: IFormatInfoProvider
                                 value = (DateTime.Now.Ticks / 10_000_000);
                                 break;
                             default:
-                                type = true;
+                                pending = true;
                                 break;
                         }
 
@@ -185,7 +185,7 @@ public record DatabaseTransferFieldModel: IFormatInfoProvider
                                 value = DateTime.Now;
                                 break;
                             default:
-                                type = true;
+                                pending = true;
                                 break;
                         }
 
@@ -200,19 +200,19 @@ public record DatabaseTransferFieldModel: IFormatInfoProvider
                                 value = new DateTimeOffset(DateTime.Now);
                                 break;
                             default:
-                                type = true;
+                                pending = true;
                                 break;
                         }
 
                         break;
                     default:
-                        type = true;
+                        pending = true;
                         break;
                 }
             }
 
 
-            if (type)
+            if (pending)
             {
                 messages.Add((string.Format(Resources.Error_ConversionNotSupported, FieldName, DestinationFieldType),
                     null));
@@ -231,48 +231,39 @@ public record DatabaseTransferFieldModel: IFormatInfoProvider
                 switch (DestinationFieldType)
                 {
                     case SqlDbType.BigInt:
-                        // Each TryParse first boxes its bool into value, copies it to parsing,
-                        // then overwrites value with the out result. On failure the result is the
-                        // type's default, such as 0.
-                        value = long.TryParse(s, NumberStyles.Any, culture, out var lv);
-                        parsing = (bool)value;
+                        // On failure the parsed value is the type's default, such as 0.
+                        parsing = long.TryParse(s, NumberStyles.Any, culture, out var lv);
                         value = lv;
 
                         break;
                     case SqlDbType.Decimal:
                     case SqlDbType.Money:
                     case SqlDbType.SmallMoney:
-                        value = decimal.TryParse(s, NumberStyles.Any, culture, out var dv);
-                        parsing = (bool)value;
+                        parsing = decimal.TryParse(s, NumberStyles.Any, culture, out var dv);
                         value = dv;
 
                         break;
                     case SqlDbType.Float:
-                        value = double.TryParse(s, NumberStyles.Any, culture, out var fv);
-                        parsing = (bool)value;
+                        parsing = double.TryParse(s, NumberStyles.Any, culture, out var fv);
                         value = fv;
 
                         break;
                     case SqlDbType.Real:
-                        value = float.TryParse(s, NumberStyles.Any, culture, out var dbv);
-                        parsing = (bool)value;
+                        parsing = float.TryParse(s, NumberStyles.Any, culture, out var dbv);
                         value = dbv;
                         break;
                     case SqlDbType.Int:
-                        value = int.TryParse(s, NumberStyles.Any, culture, out var iv);
-                        parsing = (bool)value;
+                        parsing = int.TryParse(s, NumberStyles.Any, culture, out var iv);
                         value = iv;
 
                         break;
                     case SqlDbType.SmallInt:
-                        value = short.TryParse(s, NumberStyles.Any, culture, out var sv);
-                        parsing = (bool)value;
+                        parsing = short.TryParse(s, NumberStyles.Any, culture, out var sv);
                         value = sv;
 
                         break;
                     case SqlDbType.TinyInt:
-                        value = byte.TryParse(s, NumberStyles.Any, culture, out var bv);
-                        parsing = (bool)value;
+                        parsing = byte.TryParse(s, NumberStyles.Any, culture, out var bv);
                         value = bv;
 
                         break;
@@ -414,8 +405,8 @@ public record DatabaseTransferFieldModel: IFormatInfoProvider
     {
         object temp = null;
         var convertedType = TypeCode.Object;
-        var needConv = false;
-        var div = false;
+        var isImage = false;
+        var isEnum = false;
         var type = ConvertType(DestinationFieldType);
         switch (FieldName)
         {
@@ -440,7 +431,7 @@ public record DatabaseTransferFieldModel: IFormatInfoProvider
             case AttendanceLogField.AuthenticationType:
                 temp = model.AuthenticationType;
                 convertedType = TypeCode.Int32;
-                div = true;
+                isEnum = true;
                 break;
             case AttendanceLogField.Date:
                 temp = model.Date;
@@ -448,14 +439,14 @@ public record DatabaseTransferFieldModel: IFormatInfoProvider
                 break;
             case AttendanceLogField.Image:
                 temp = model.Image;
-                // Image carries TypeCode.SByte only as a marker. needConv makes the image skip
+                // Image carries TypeCode.SByte only as a marker. isImage makes the image skip
                 // formatting, padding and the additives, and it is returned as is.
                 convertedType = TypeCode.SByte;
-                needConv = true;
+                isImage = true;
                 break;
             case AttendanceLogField.LogType:
                 temp = model.LogType;
-                div = true;
+                isEnum = true;
                 convertedType = TypeCode.Int32;
                 break;
             case AttendanceLogField.Custom:
@@ -481,7 +472,7 @@ public record DatabaseTransferFieldModel: IFormatInfoProvider
                 break;
         }
 
-        if (div)
+        if (isEnum)
         {
             var value = Convert.ToInt64(temp);
             // Enum-like fields are matched on their numeric value against ConversionModel keys. A
@@ -491,7 +482,7 @@ public record DatabaseTransferFieldModel: IFormatInfoProvider
             {
                 temp = conv.Value;
                 convertedType = TypeCode.String;
-                div = false;
+                isEnum = false;
             }
             else
             {
@@ -501,19 +492,19 @@ public record DatabaseTransferFieldModel: IFormatInfoProvider
                 {
                     temp = temp != null ? temp.ToString() : null;
                     convertedType = TypeCode.String;
-                    div = false;
+                    isEnum = false;
                 }
                 else
 
                 {
                     temp = value;
                     convertedType = TypeCode.Int64;
-                    div = false;
+                    isEnum = false;
                 }
             }
         }
 
-        if (!needConv)
+        if (!isImage)
         {
             if (!string.IsNullOrEmpty(Formatting))
             {
@@ -594,7 +585,7 @@ public record DatabaseTransferFieldModel: IFormatInfoProvider
             {
                 strTemp = ((string)temp);
             }
-            else if (!needConv)
+            else if (!isImage)
             {
                 strTemp = temp != null ? temp.ToString() : null;
             }
@@ -622,7 +613,7 @@ public record DatabaseTransferFieldModel: IFormatInfoProvider
         // The additives go on after padding, so they do not count toward FixedLength. For example,
         // LeftAdditive "E-" on "000042" gives "E-000042". A null temp interpolates as empty, so a
         // null value with an additive becomes the bare additive text instead of DBNull.
-        if (!needConv)
+        if (!isImage)
         {
             if (!string.IsNullOrEmpty(LeftAdditive))
             {
