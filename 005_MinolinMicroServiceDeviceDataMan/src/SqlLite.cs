@@ -1048,14 +1048,14 @@ namespace Minolin.MicroService.Device.DataManagement.SqlLite
         /// <summary>
         /// اضافه کردن تبدیل به ستون به پیکربندی انتقال به پایگاه داده دیگر
         /// </summary>
-        /// <param name="TransferConversion">اطلاعات تبدیل</param>
-        public Task<DBResult<int>> AddDatabaseTransferFieldConversionAsync(TransferConversion TransferConversion)
+        /// <param name="transferConversion">اطلاعات تبدیل</param>
+        public Task<DBResult<int>> AddDatabaseTransferFieldConversionAsync(TransferConversion transferConversion)
         {
             return RunCommandNone(parameter => parameter switch
             {
-                nameof(TransferConversion.DatabaseTransferFieldID) => TransferConversion?.DatabaseTransferFieldID,
-                nameof(TransferConversion.Value) => TransferConversion?.Value,
-                nameof(TransferConversion.Conversion) => TransferConversion?.Conversion,
+                nameof(TransferConversion.DatabaseTransferFieldID) => transferConversion?.DatabaseTransferFieldID,
+                nameof(TransferConversion.Value) => transferConversion?.Value,
+                nameof(TransferConversion.Conversion) => transferConversion?.Conversion,
                 _ => null,
             });
         }
@@ -1112,17 +1112,17 @@ namespace Minolin.MicroService.Device.DataManagement.SqlLite
         /// <summary>
         /// درستی شماره ستون انتقال به پایگاه داده دیگر در پیکربندی
         /// </summary>
-        /// <param name="databaseTransfareID">شماره پیکربندی</param>
+        /// <param name="databaseTransferID">شماره پیکربندی</param>
         /// <param name="databaseTransferFieldID">شماره ستون</param>
         /// <returns>درستی شماره ستون در پیکربندی</returns>
-        public Task<DBResult<bool>> IsDatabaseTransferFieldExistAsync(int? databaseTransfareID, int? databaseTransferFieldID)
+        public Task<DBResult<bool>> IsDatabaseTransferFieldExistAsync(int? databaseTransferID, int? databaseTransferFieldID)
         {
             // The script's parameters are named "TransferID" and "TransferFieldID", not after the
             // properties. Its scalar result is converted to bool, and an empty or NULL result
             // gives false.
             return RunCommandScalar<bool>(param =>
             {
-                if (param == "TransferID") return databaseTransfareID;
+                if (param == "TransferID") return databaseTransferID;
                 else if (param == "TransferFieldID") return databaseTransferFieldID;
                 else return null;
             });
@@ -1172,25 +1172,25 @@ namespace Minolin.MicroService.Device.DataManagement.SqlLite
         /// <summary>
         /// حذف پیکربندی انتقال به پایگاه داده دیگر
         /// </summary>
-        /// <param name="databaseTransfareID">شماره پیکربندی</param>
-        public Task<DBResult<int>> DeleteDatabaseTransferAsync(int databaseTransfareID)
+        /// <param name="databaseTransferID">شماره پیکربندی</param>
+        public Task<DBResult<int>> DeleteDatabaseTransferAsync(int databaseTransferID)
         {
-            // Every parameter the script declares receives databaseTransfareID.
+            // Every parameter the script declares receives databaseTransferID.
             return RunCommandNone(param => {
-                return databaseTransfareID;
+                return databaseTransferID;
             });
         }
 
         /// <summary>
         /// حذف ستون پیکربندی انتقال به پایگاه داده
         /// </summary>
-        /// <param name="databaseTransfareID">شماره پیکربندی</param>
+        /// <param name="databaseTransferID">شماره پیکربندی</param>
         /// <param name="databaseTransferFieldID">شماره ستون در پیکربندی</param>
-        public Task<DBResult<int>> DeleteDatabaseTransferFieldAsync(int? databaseTransfareID, int? databaseTransferFieldID)
+        public Task<DBResult<int>> DeleteDatabaseTransferFieldAsync(int? databaseTransferID, int? databaseTransferFieldID)
         {
             return RunCommandNone(param => {
                 // This uses the same literal parameter names as IsDatabaseTransferFieldExistAsync.
-                if (param == "TransferID") return databaseTransfareID;
+                if (param == "TransferID") return databaseTransferID;
                 else if (param == "TransferFieldID") return databaseTransferFieldID;
                 else return null;
             });

@@ -183,10 +183,10 @@ public interface IStorageData
     /// <summary>
     /// Inserts a new TransferConversion definition into the data export configuration table.
     /// </summary>
-    /// <param name="TransferConversion">The TransferConversion definition to insert. Must not be null.</param>
+    /// <param name="transferConversion">The TransferConversion definition to insert. Must not be null.</param>
     /// <returns>A task that represents the asynchronous operation. The task result contains a DBResult object with a the number 
     /// of records that added by this function (1: Operation was successfull).</returns>
-    Task<DBResult<int>> AddDatabaseTransferFieldConversionAsync(TransferConversion TransferConversion);
+    Task<DBResult<int>> AddDatabaseTransferFieldConversionAsync(TransferConversion transferConversion);
 
     /// <summary>
     /// Updates the specified database transfer record in the data storage asynchronously.
@@ -207,30 +207,30 @@ public interface IStorageData
     /// <summary>
     /// Deletes the specified database transfer asynchronously.
     /// </summary>
-    /// <param name="databaseTransfareID">The unique identifier of the database transfer to delete.</param>
+    /// <param name="databaseTransferID">The unique identifier of the database transfer to delete.</param>
     /// <returns>A task that represents the asynchronous delete operation. The task result contains a DBResult with an integer
     /// indicating the number of records deleted.</returns>
-    Task<DBResult<int>> DeleteDatabaseTransferAsync(int databaseTransfareID);
+    Task<DBResult<int>> DeleteDatabaseTransferAsync(int databaseTransferID);
 
     /// <summary>
     /// Deletes a database transfer field from the database for the specified transfer.
     /// </summary>
-    /// <param name="databaseTransfareID">The unique identifier of the database transfer that contains the field to delete. Must be a valid
+    /// <param name="databaseTransferID">The unique identifier of the database transfer that contains the field to delete. Must be a valid
     /// transfer ID.</param>
     /// <param name="databaseTransferFieldID">The unique identifier of the database transfer field to delete. Must be a valid field ID within the
     /// specified transfer.</param>
     /// <returns>A task that represents the asynchronous delete operation. The task result contains the number of database
     /// transfer fields deleted. Returns 0 if no matching field is found.</returns>
-    Task<DBResult<int>> DeleteDatabaseTransferFieldAsync(int? databaseTransfareID, int? databaseTransferFieldID);
+    Task<DBResult<int>> DeleteDatabaseTransferFieldAsync(int? databaseTransferID, int? databaseTransferFieldID);
 
     /// <summary>
     /// Determines whether a field with the specified identifiers exists in the related database transfer configuration.
     /// </summary>
-    /// <param name="databaseTransfareID">The unique identifier of the database transfer configuration to check.</param>
+    /// <param name="databaseTransferID">The unique identifier of the database transfer configuration to check.</param>
     /// <param name="databaseTransferFieldID">The unique identifier of the field within the transfer configuration to check.</param>
     /// <returns>A task representing the asynchronous operation. The task result contains a DBResult with <see langword="true"/>
     /// if the specified field exists in the transfer configuration; otherwise, <see langword="false"/>.</returns>
-    Task<DBResult<bool>> IsDatabaseTransferFieldExistAsync(int? databaseTransfareID, int? databaseTransferFieldID);
+    Task<DBResult<bool>> IsDatabaseTransferFieldExistAsync(int? databaseTransferID, int? databaseTransferFieldID);
 
     /// <summary>
     /// Deletes a database transfer field conversion for the specified transfer record.
@@ -280,16 +280,16 @@ public interface IStorageData
     /// <summary>
     /// Edit a specific setting.
     /// </summary>
-    /// <param name="Name">The setting to be updated. </param>
+    /// <param name="setting">The setting to be updated. </param>
     /// <returns>A task that represents the asynchronous operation. The task result contains a DBResult object with the number of records
     /// affected.</returns>
-    Task<DBResult<int>> UpdateSettingAsync(Setting Name);
+    Task<DBResult<int>> UpdateSettingAsync(Setting setting);
 
     /// <summary>
     /// Instert a new setting to database.
     /// </summary>
-    /// <param name="Name">Setting class.</param>
+    /// <param name="setting">Setting class.</param>
     /// <returns>A task that represents the asynchronous operation. The task result contains a DBResult object with the number of records
     /// affected (1 if the insertion successfull).</returns>
-    Task<DBResult<int>> AddSettingAsync(Setting Name);
+    Task<DBResult<int>> AddSettingAsync(Setting setting);
 }
