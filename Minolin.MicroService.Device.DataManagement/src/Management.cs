@@ -71,10 +71,7 @@ public class Management<TypePlugIn>
         {
             // Names are matched case-sensitively; if two plug-ins share a name, only the first
             // loaded one is found.
-            var plugIn = prvPlugIns.FirstOrDefault(p => p.Name == Name);
-            if (plugIn != null)
-                return plugIn;
-            return null;
+            return prvPlugIns.FirstOrDefault(p => p.Name == Name);
         }
     }
     #endregion
@@ -117,7 +114,7 @@ public class Management<TypePlugIn>
                         // Only concrete types that can be assigned to TypePlugIn are registered; a
                         // marked type that fails this check is skipped silently.
                         if (typeof(TypePlugIn).IsAssignableFrom(type.AsType()) &&
-                            !(type.IsAbstract))
+                            !type.IsAbstract)
                         {
                             // Points the attribute at the plug-in's own assembly before Name and
                             // Description are read, so their text comes from the plug-in's
@@ -155,7 +152,7 @@ public class Management<TypePlugIn>
                         if (plugIn != null && !string.IsNullOrEmpty(plugIn.Name))
                         {
                             if (typeof(TypePlugIn).IsAssignableFrom(type.AsType()) &&
-                                !(type.IsAbstract))
+                                !type.IsAbstract)
                             {
                                 plugIn.Assembly = assembly;
                                 prvPlugIns.Add(new ManagementItem(plugIn.Name, plugIn.Description, type.AsType()));
