@@ -21,7 +21,7 @@ namespace Minolin.MicroService.Device.DataManagement.SqlLite
     [PlugIn("SqLite", "SqLiteDescription")]
     public class SqlLite : IStorageData
     {
-        private static string PrivateDataBaseName;
+        private static string PrivateConnectionString;
         private static Dictionary<string, Query> PrivateQueries;
 
         private SqliteConnection prvConnection;
@@ -39,7 +39,7 @@ namespace Minolin.MicroService.Device.DataManagement.SqlLite
             // The path is joined without a separator, so this relies on BaseDirectory ending in
             // one. For example, "C:\App\" gives "Data Source=C:\App\Devices.db". The value is
             // static and shared by every instance until Configuration replaces it.
-            PrivateDataBaseName = "Data Source=" + AppDomain.CurrentDomain.BaseDirectory + "Devices.db";
+            PrivateConnectionString = "Data Source=" + AppDomain.CurrentDomain.BaseDirectory + "Devices.db";
             var assembly = Assembly.GetExecutingAssembly();
             // ToLower is only used for matching. The original resource name is still used both to
             // open the stream and to build the key, so keys keep their original letter case.
@@ -77,7 +77,7 @@ namespace Minolin.MicroService.Device.DataManagement.SqlLite
                         // constructor that throws also leaves that script out without any notice.
                         PrivateQueries.Add(file.Substring(index + 1, file.Length - (index + 5)), new(script));
                     }
-                    catch (Exception e)
+                    catch (Exception)
                     {
                     }
                 }
@@ -162,7 +162,7 @@ namespace Minolin.MicroService.Device.DataManagement.SqlLite
             // in order on one connection.
             if (prvConnection == null)
             {
-                prvConnection = new(PrivateDataBaseName);
+                prvConnection = new(PrivateConnectionString);
             }
 
             if (prvConnection.State != ConnectionState.Open)
@@ -286,7 +286,7 @@ namespace Minolin.MicroService.Device.DataManagement.SqlLite
         {
             if (prvConnection == null)
             {
-                prvConnection = new(PrivateDataBaseName);
+                prvConnection = new(PrivateConnectionString);
             }
 
             if (prvConnection.State != ConnectionState.Open)
@@ -381,7 +381,7 @@ namespace Minolin.MicroService.Device.DataManagement.SqlLite
         {
             if (prvConnection == null)
             {
-                prvConnection = new(PrivateDataBaseName);
+                prvConnection = new(PrivateConnectionString);
             }
 
             if (prvConnection.State != ConnectionState.Open)
@@ -460,7 +460,7 @@ namespace Minolin.MicroService.Device.DataManagement.SqlLite
         {
             if (prvConnection == null)
             {
-                prvConnection = new(PrivateDataBaseName);
+                prvConnection = new(PrivateConnectionString);
             }
 
             if (prvConnection.State != ConnectionState.Open)
@@ -637,7 +637,7 @@ namespace Minolin.MicroService.Device.DataManagement.SqlLite
             // This replaces the static connection string for all instances. Connections that
             // already exist keep the old one, and a non-string argument throws
             // InvalidCastException.
-            PrivateDataBaseName = (string)ConfigurationInformation;
+            PrivateConnectionString = (string)ConfigurationInformation;
 
             return 0;
         }
@@ -652,9 +652,9 @@ namespace Minolin.MicroService.Device.DataManagement.SqlLite
             // Returns 0 on success and 1 on any failure.
             try
             {
-                SqliteConnection m_dbConnection = new SqliteConnection(PrivateDataBaseName);
-                m_dbConnection.Open();
-                m_dbConnection.Close();
+                SqliteConnection connection = new SqliteConnection(PrivateConnectionString);
+                connection.Open();
+                connection.Close();
             }
             catch
             {
@@ -671,16 +671,16 @@ namespace Minolin.MicroService.Device.DataManagement.SqlLite
         public int CreateTable<T>(string Name) where T : class
         {
             var selectCommand = "SELECT name FROM sqlite_master WHERE type='table' AND name=@name";
-            SqliteConnection m_dbConnection = new SqliteConnection(PrivateDataBaseName);
-            var select = m_dbConnection.CreateCommand();
+            SqliteConnection connection = new SqliteConnection(PrivateConnectionString);
+            var select = connection.CreateCommand();
             bool withOpen = false;
             try
             {
-                m_dbConnection.Open();
+                connection.Open();
                 withOpen = true;
                 select.CommandText = selectCommand;
                 select.Parameters.AddWithValue("@name", (object)Name ?? DBNull.Value);
-                select.Connection = m_dbConnection;
+                select.Connection = connection;
                 using (var result = select.ExecuteReader())
                 {
                     if (result.Read())
@@ -689,7 +689,7 @@ namespace Minolin.MicroService.Device.DataManagement.SqlLite
                         // must match Name character for character.
                         if (result.GetString(0) == Name)
                         {
-                            m_dbConnection.Close();
+                            connection.Close();
                             return 0;
                         }
                     }
@@ -698,10 +698,10 @@ namespace Minolin.MicroService.Device.DataManagement.SqlLite
             catch
             {
                 // The connection is closed only if Open succeeded.
-                if (withOpen) m_dbConnection.Close();
+                if (withOpen) connection.Close();
                 return 2;
             }
-            var Create = m_dbConnection.CreateCommand();
+            var Create = connection.CreateCommand();
             try
             {
                 PropertyInfo[] arrayProperties = typeof(T).GetProperties();
@@ -798,17 +798,17 @@ namespace Minolin.MicroService.Device.DataManagement.SqlLite
                 // becomes "My""Tab".
                 var createCommand = $"Create Table \"{Name.Replace("\"", "\"\"")}\" ({columns})";
                 Create.CommandText = createCommand;
-                Create.Connection = m_dbConnection;
+                Create.Connection = connection;
                 Create.ExecuteNonQuery();
             }
             catch
             {
-                if (withOpen) m_dbConnection.Close();
+                if (withOpen) connection.Close();
                 return 1;
             }
             if (withOpen)
             {
-                m_dbConnection.Close();
+                connection.Close();
             }
             return 0;
         }
@@ -861,16 +861,16 @@ namespace Minolin.MicroService.Device.DataManagement.SqlLite
         /// <summary>
         /// اضافه کردن تبدیل به ستون به پیکربندی خروجی فایل
         /// </summary>
-        /// <param name="fefc">اطلاعات تبدیل</param>
-        public Task<DBResult<int>> AddFileExportFieldConversionAsync(ExportConversion fefc)
+        /// <param name="fileExportFieldConversion">اطلاعات تبدیل</param>
+        public Task<DBResult<int>> AddFileExportFieldConversionAsync(ExportConversion fileExportFieldConversion)
         {
             // The conversion is inserted without returning a key, so Output is the affected-row
             // count.
             return RunCommandNone(parameter => parameter switch
             {
-                nameof(ExportConversion.FileExportFieldID) => fefc?.FileExportFieldID,
-                nameof(ExportConversion.Value) => fefc?.Value,
-                nameof(ExportConversion.Conversion) => fefc?.Conversion,
+                nameof(ExportConversion.FileExportFieldID) => fileExportFieldConversion?.FileExportFieldID,
+                nameof(ExportConversion.Value) => fileExportFieldConversion?.Value,
+                nameof(ExportConversion.Conversion) => fileExportFieldConversion?.Conversion,
                 _ => null,
             });
         }
