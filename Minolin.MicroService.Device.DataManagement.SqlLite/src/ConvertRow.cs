@@ -12,7 +12,7 @@ public class ConvertRow<T> where T : class, new()
 {
     private Type prvType;
     private SqliteDataReader prvReader;
-    private List<IndexColumn> Index;
+    private List<IndexColumn> prvColumns;
 
     /// <summary>
     /// Convert Row To T
@@ -21,7 +21,7 @@ public class ConvertRow<T> where T : class, new()
     public ConvertRow(SqliteDataReader reader)
     {
         prvType = typeof(T);
-        Index = new List<IndexColumn>();
+        prvColumns = new List<IndexColumn>();
         prvReader = reader;
         // Columns are matched to properties once per reader, by exact, case-sensitive name;
         // columns without a matching public property are ignored.
@@ -30,7 +30,7 @@ public class ConvertRow<T> where T : class, new()
             var TempName = prvReader.GetName(i);
             var Property = prvType.GetProperty(TempName);
             if (Property != null)
-                Index.Add(new IndexColumn(i, TempName, Property));
+                prvColumns.Add(new IndexColumn(i, TempName, Property));
         }
     }
 
@@ -40,7 +40,7 @@ public class ConvertRow<T> where T : class, new()
     public T Value()
     {
         var Temp = new T();
-        foreach (var index in Index)
+        foreach (var index in prvColumns)
         {
             // Null cells are skipped, so the property keeps whatever value the new T gave it.
             if (!prvReader.IsDBNull(index.Index))

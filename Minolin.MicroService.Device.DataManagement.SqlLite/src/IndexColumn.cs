@@ -1,7 +1,5 @@
 namespace Minolin.MicroService.Device.DataManagement.SqlLite;
 
-using Microsoft.Data.Sqlite;
-using System.Dynamic;
 using System.Reflection;
 
 /// <summary>

@@ -26,7 +26,7 @@ public class Query
             + "(?<type>[tT][aA][bB][lL][eE]\\s*\\([\\[\\w\\]\\s*\\(\\),]+\\)|\\w+)\\s*(\\((?<length>[\\w]+|\\d+)\\))?;?");
         Parameters = new List<QueryParameter>();
 
-        #region This Block Find All Text in Ignore and Replace All Left Direction To 
+        #region Each ignored section is set aside behind a placeholder
         List<Ignore> Ignores = new List<Ignore>();
         var StartIndex = 0;
         while (true)
@@ -61,9 +61,9 @@ public class Query
             query = query.Remove(item.Start, item.Length).Insert(item.Start, $"{Ignore.IgnoreValue}--{item.Start}--Value--{item.Length}--{Ignore.IgnoreValue}");
         #endregion
 
-        var Matchs = ParameterRegex.Matches(query);
+        var Matches = ParameterRegex.Matches(query);
         var ParameterQuery = query;
-        foreach (Match item in Matchs)
+        foreach (Match item in Matches)
         {
             int? TempLength = null;
             bool IsMax = false;
@@ -83,7 +83,7 @@ public class Query
             ParameterQuery = ParameterQuery.Replace(item.Value, "");
         }
 
-        #region This Block Find All Text in Ignore and Replace Left Direction
+        #region Each placeholder is replaced by its ignored section
         Ignores.Reverse();
         foreach (var item in Ignores)
         {

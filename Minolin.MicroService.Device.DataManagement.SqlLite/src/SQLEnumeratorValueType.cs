@@ -10,7 +10,7 @@ using Microsoft.Data.Sqlite;
 public class SQLEnumeratorValueType<T> : IEnumerator<T> where T : struct
 {
     private SqliteDataReader prvReader;
-    private Type prvTType;
+    private Type prvType;
 
     /// <summary>
     /// Only the first column of each row is read; any further columns are ignored.
@@ -18,18 +18,18 @@ public class SQLEnumeratorValueType<T> : IEnumerator<T> where T : struct
     public SQLEnumeratorValueType(SqliteDataReader reader)
     {
         prvReader = reader;
-        prvTType = typeof(T);
+        prvType = typeof(T);
     }
 
     /// <summary>
     /// A database null in column 0 gives the default T.
     /// </summary>
-    public T Current => (T)ChangeType(prvReader.GetValue(0), prvTType);
+    public T Current => (T)ChangeType(prvReader.GetValue(0), prvType);
 
     /// <summary>
     /// Returns the converted value boxed, without the cast to T.
     /// </summary>
-    object IEnumerator.Current => ChangeType(prvReader.GetValue(0), prvTType);
+    object IEnumerator.Current => ChangeType(prvReader.GetValue(0), prvType);
 
     /// <summary>
     /// Close Reader
