@@ -1,6 +1,3 @@
-using Microsoft.Extensions.Configuration;
-using Minolin.Core;
-using Minolin.Core.SDK.Welnebex;
 using Minolin.MicroService.Device.Controllers;
 using Minolin.MicroService.Device.Timmy.Server.Definitions;
 using Minolin.MicroService.ServiceModel;
